@@ -1,0 +1,24 @@
+/*
+ * Spawns an O1_Shippable at once, then one every 8 units while Looping holds.
+ */
+using UnityEngine;
+using System.Collections.Generic;
+using System.Collections;
+
+/// <summary>
+/// Description:
+/// Standard SpawnpointScript
+/// </summary>
+public class SS_OOBE1 : SpawnpointScript
+{
+	
+	protected override IEnumerator Execute()
+	{
+        //Execution loop
+        do
+        {
+			Spawn("O1_Shippable");
+			yield return Pause(8);
+		} while (Looping);
+	}
+}
