@@ -24,6 +24,7 @@ public class TweenDefinition {
         Tink            = 1 << 7,
         Mistake         = 1 << 8,
         PreGame         = 1 << 9,
+        InputBuffered   = 1 << 10,
 
     }
     public OccasionEnum Occasion = OccasionEnum.Idle;

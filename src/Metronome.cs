@@ -25,7 +25,7 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
     /// The enum runs from stopped to fastest, and RhythmToNum gives the tick count per beat for
     /// each value.
     /// </summary>
-    public enum Rhythm { Halt, Semibreve, Minim, Quaver, Semiquaver };
+    public enum Rhythm { Halt, Semibreve, Minim, Crotchet, Quaver, Semiquaver };
     // Utility methods for converting between enums and index
     public static int RhythmToNum(Rhythm note)
     {

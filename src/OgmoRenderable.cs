@@ -5,6 +5,8 @@ using UnityEngine.Events;
 
 public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as part of the Ogmo LevelEditor
 {
+   public enum FrameEnum { FRAME0, FRAME1, FRAME2, FRAME3 }
+
    #region Sorting
    private enum BackgroundEnum
    {
