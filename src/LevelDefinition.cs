@@ -10,9 +10,9 @@ public class LogicLayer {
         this.BitstringWidth = -1;
         this.BitstringHeight = -1;
     }
-    public string Name { get; private set; }
-    public int BitstringWidth { get; private set; }
-    public int BitstringHeight { get; private set; }
+    [XmlIgnore] public string Name { get; private set; }
+    [XmlIgnore] public int BitstringWidth { get; private set; }
+    [XmlIgnore] public int BitstringHeight { get; private set; }
     [XmlAttribute("exportMode")]
     public string ExportMode;
     [XmlText]
@@ -107,7 +107,7 @@ public class LogicLayer {
 public class RenderLayer {
     public RenderLayer() {
     }
-    public string Name { get; private set; }
+    [XmlIgnore] public string Name { get; private set; }
     public int Width { get { return this.rowLength; } }
     public int Height { get { return this.colLength; } }
     [XmlAttribute("tileset")]

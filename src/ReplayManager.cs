@@ -29,7 +29,7 @@ public class ReplayManager : MonoBehaviour
 	public bool IsRecording() { return (recordedReplay != null); }
 	public bool IsReplaying() { return (replaying != null); }
 	public void SendReplays() { }
-	public void PurgeReplays() { }
+	public void PurgeReplays() { StartCoroutine(PurgeReplaysThread()); }
 	public float TicksTotalOffset { get; private set; }
 
 	public void FlushReplays()
@@ -46,43 +46,126 @@ public class ReplayManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Loads the newest replay in SavePath; the next level started plays it back.
+	/// </summary>
 	protected bool PlayRecording()
 	{
-		return false;
+		string newest = null;
+		if (Directory.Exists(SavePath))
+		{
+			foreach (string file in Directory.GetFiles(SavePath, "*." + Replay.Extension))
+			{
+				if (newest == null || File.GetLastWriteTimeUtc(file) > File.GetLastWriteTimeUtc(newest)) { newest = file; }
+			}
+		}
+		replaying = (newest != null) ? Replay.LoadReplay(newest) : null;
+		TicksTotalOffset = -1.0f;
+		return IsReplaying();
 	}
 
 	#region Recording Functions
 
+	/// <summary>
+	/// Seeds the game's randomness when a level starts running: with the replay's seed when one
+	/// is loaded, else with a new one kept in a new recording.
+	/// </summary>
 	public void StartRecording()
 	{
+		if (IsReplaying())
+		{
+			UnityEngine.Random.InitState(replaying.GetSeed());
+			clickKeys = replaying.GetClickKeys();
+			eventKeys = replaying.GetEventKeys();
+			inputKeys = replaying.GetInputKeys();
+			TicksTotalOffset = 0.0f;
+			return;
+		}
+		int seed = UnityEngine.Random.Range(0, int.MaxValue);
+		UnityEngine.Random.InitState(seed);
+		recordedReplay = new Replay(GameStateManager.Get(false).LevelID, seed);
 	}
 
+	/// <summary>
+	/// The level went to its results: the recording ends there with ForceEOG and is saved.
+	/// </summary>
 	public void StopRecording()
 	{
+		if (IsRecording())
+		{
+			RecordEvent(Replay.GameEvent.ForceEOG);
+			recordedReplay.SaveReplay();
+			recordedReplay = null;
+		}
+		replaying = null;
 	}
 
 	public void RecordClick(LogicCell cell)
 	{
+		if (IsRecording() && GameStateManager.GetTicker() != null) { recordedReplay.AddClick(GameStateManager.GetTicker().Ticks, cell.X, cell.Y); }
 	}
 
 	public void RecordEvent(Replay.GameEvent newEvent)
 	{
+		if (IsRecording() && GameStateManager.GetTicker() != null) { recordedReplay.AddEvent(newEvent); }
 	}
 
 	public void RecordTrash()
 	{
+		if (IsRecording()) { recordedReplay.IncrementTrash(); }
 	}
 
 	public void RecordShip(GameStates.IGResults.WidgetRecord record)
 	{
+		if (!IsRecording()) { return; }
+		if (record.From != null && record.IsSuccess()) { recordedReplay.IncrementQuota(record.From.idx, record.From.quota); }
+		else { recordedReplay.IncrementMistake(); }
 	}
 
+	/// <summary>
+	/// Kept as a fraction of the screen, as AssignFromReplay reads it back.
+	/// </summary>
 	public void RecordInput(Vector2 screenPos)
 	{
+		if (IsRecording()) { recordedReplay.AddInput(new Vector2(screenPos.x / Screen.width, screenPos.y / Screen.height)); }
 	}
 	#endregion // Recording Functions
 
 	#region Replay Functions
+
+	/// <summary>
+	/// Plays back what is due at the ticker's position: speed events and the end, clicks on their
+	/// cells, and the touch markers.
+	/// </summary>
+	private void Update()
+	{
+		Metronome ticker = GameStateManager.GetTicker();
+		if (IsReplaying() && TicksTotalOffset >= 0.0f && ticker != null)
+		{
+			while (eventKeys.Count > 0 && ticker.TicksTotal >= eventKeys[0] - TicksTotalOffset)
+			{
+				float key = eventKeys[0];
+				eventKeys.RemoveAt(0);
+				ProcessEvent(replaying.PopEvent(key));
+			}
+			while (clickKeys.Count > 0 && ticker.Ticks >= clickKeys[0])
+			{
+				foreach (Replay.PlayfieldClick click in replaying.PopClick(clickKeys[0]))
+				{
+					LogicCell cell = LevelBuilder.Get().GetCell(click.x, click.y);
+					if (cell != null) { cell.BroadcastLogicMessage("updateInput", new InputManager.GameInput { state = InputManager.GameInput.eInputState.TRIGGERED }); }
+				}
+				clickKeys.RemoveAt(0);
+			}
+			while (inputKeys.Count > 0 && ticker.TicksTotal >= inputKeys[0] - TicksTotalOffset)
+			{
+				inputKeys.RemoveAt(0);
+				Vector2 normPosition = replaying.PopInput();
+				if (intercept != null) { intercept.AssignFromReplay(normPosition); }
+			}
+		}
+		if (debugText != null) { PrintDebugText(); }
+	}
 
 	private void ProcessEvent(Replay.GameEvent eventRef)
 	{

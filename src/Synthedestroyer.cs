@@ -763,7 +763,8 @@ public class Synthedestroyer : MonoBehaviour
         ChordLord.modulateKeyPlease = true;
     }
 
-    static int currentSong;
+    // No song yet, so the first title request (FEHub, FECalendar) is not taken as already playing.
+    static int currentSong = (int)SongEnum.NUM_SONGS;
 
     public static SongEnum GetCurrentSong()
     {

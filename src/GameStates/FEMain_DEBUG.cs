@@ -57,14 +57,14 @@ namespace GameStates {
 		}
 		#region OnClick Callbacks
 		/// <summary>
-		/// The first start goes through the intro cutscene, which is given IGRunning, the week-one
+		/// The first start goes through the intro cutscene, which is given IGBegin, the week-one
 		/// playlist and Week1. Once the intro is unlocked, IGBegin is entered directly with that
 		/// same playlist.
 		/// </summary>
 		public void OnStartGamePressed () {
 			if (!GameStateManager.Get (false).saveData.IsCutsceneUnlocked (GameStateManager.UnlockedCutscenesEnum.Intro)) {
 				GameStateManager.Get (false).GotoState ("FECutscene", new object[] {
-					GameStateManager.UnlockedCutscenesEnum.Intro, "IGRunning",
+					GameStateManager.UnlockedCutscenesEnum.Intro, "IGBegin",
 					new string[] { "Levels/A0_Tomato", "Levels/A1_Cereal", "Levels/A2_YYYDrink", "Levels/A3_Doughnuts", "Levels/A4_Bread" },
 					GameStateManager.UnlockedCutscenesEnum.Week1
 				});

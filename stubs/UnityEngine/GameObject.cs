@@ -91,6 +91,9 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            // A component loaded from a scene has its serialized events made, even when left empty.
+            foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                if (typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null) f.SetValue(c, Activator.CreateInstance(f.FieldType));
             components.Add(c);
             if (!isAsset && c is MonoBehaviour mb)
             {

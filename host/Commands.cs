@@ -1,0 +1,131 @@
+// The player's commands, one a line, run between frames: wait, click, press, key, drag, look, quit.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace GameHost
+{
+    public static class Commands
+    {
+        // Runs one command line; false once the player quits.
+        public static bool Run(string line, TextWriter output)
+        {
+            string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0 || w[0].StartsWith("#")) return true;
+            try
+            {
+                switch (w[0])
+                {
+                    case "wait": Player.RunFor(Number(w[1])); break;
+                    case "click": Click(new Vector3(Number(w[1]), Number(w[2]), 0f)); break;
+                    case "press": Press(w[1], output); break;
+                    case "key": Key(w[1]); break;
+                    case "drag": Drag(Number(w[1]), Number(w[2]), output); break;
+                    case "look": Look(output); break;
+                    case "quit": return false;
+                    default: output.WriteLine("unknown command: " + w[0] + " (wait, click, press, key, drag, look, quit)"); break;
+                }
+            }
+            catch (IndexOutOfRangeException) { output.WriteLine("missing argument: " + line); }
+            catch (FormatException) { output.WriteLine("not a number: " + line); }
+            return !Application.QuitRequested;
+        }
+
+        static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+        // The mouse pressed at a world point for one frame, then released (InputManager sees both).
+        static void Click(Vector3 world)
+        {
+            Camera cam = Camera.main;
+            Input.SetMousePosition(cam != null ? cam.WorldToScreenPoint(world) : world);
+            Input.SetMouseButton(0, true);
+            Player.Frame();
+            Input.SetMouseButton(0, false);
+            Player.Frame();
+        }
+
+        // The player presses the active Button of that name.
+        static void Press(string name, TextWriter output)
+        {
+            Button button = Buttons().FirstOrDefault(b => b.name == name);
+            if (button == null) output.WriteLine("no active button " + name + "; buttons: " + ButtonNames());
+            else if (!button.interactable) output.WriteLine(name + " is not interactable");
+            else button.onClick.Invoke();
+        }
+
+        // A key (KeyCode name, e.g. F1) or a named input button (Back, SpeedLow...) held for one frame.
+        static void Key(string name)
+        {
+            bool isKey = Enum.TryParse(name, true, out KeyCode key) && !int.TryParse(name, out _);
+            for (int down = 1; down >= 0; down--)
+            {
+                if (isKey) Input.SetKey(key, down == 1); else Input.SetButton(name, down == 1);
+                Player.Frame();
+            }
+        }
+
+        // A pointer drag of (dx, dy) screen pixels over ten frames on the active screen that takes drags.
+        static void Drag(float dx, float dy, TextWriter output)
+        {
+            MonoBehaviour target = Active<MonoBehaviour>().FirstOrDefault(b => b is IDragHandler);
+            if (target == null) { output.WriteLine("nothing to drag here"); return; }
+            var e = new PointerEventData(EventSystem.current) { eligibleForClick = false, pointerDrag = target.gameObject };
+            (target as IBeginDragHandler)?.OnBeginDrag(e);
+            for (int i = 0; i < 10; i++)
+            {
+                e.delta = new Vector2(dx / 10f, dy / 10f);
+                e.position += e.delta;
+                ((IDragHandler)target).OnDrag(e);
+                Player.Frame();
+            }
+            (target as IEndDragHandler)?.OnEndDrag(e);
+            Player.Frame();
+        }
+
+        // The active state, the overlays, the buttons and the text of every active Text; in a level also
+        // the counters and the board: the junctions a click toggles and the widgets, at world points.
+        public static void Look(TextWriter output)
+        {
+            GameStates.GameStateManager gsm = GameStates.GameStateManager.Get(true);
+            bool inLevel = GameStates.GameStateManager.IsInGameState();
+            output.WriteLine("state: " + Scenes.StateName() + "   overlays: " + Scenes.OverlayNames() + (inLevel ? string.Format(CultureInfo.InvariantCulture, "   time left: {0:0.0}s", gsm.TimeRemaining) : ""));
+            output.WriteLine("buttons: " + ButtonNames());
+            foreach (Text t in Active<Text>())
+                if (!string.IsNullOrEmpty(t.text) && t.text != t.name) output.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " "));
+            foreach (SplitFlapDisplay board in Active<SplitFlapDisplay>())   // the split-flap counters read as text
+            {
+                string shown = new string(board.GetComponentsInChildren<SplitFlapDigit>().Select(d => d.Character).ToArray());
+                if (shown.Trim().Length > 0) output.WriteLine("  " + board.transform.parent.name + "/" + board.name + ": " + shown);
+            }
+            if (!inLevel) return;
+            output.WriteLine("  junctions: " + string.Join(", ", Active<Junction>().Where(j => j.Cell != null && j.Cell.canToggleDir).Select(j => At(j) + " " + j.Cell.Direction)));
+            output.WriteLine("  widgets: " + string.Join(", ", Active<Widget>().Select(w => w.WidgetName + " " + At(w))));
+        }
+
+        // The world point at the middle of the cell an entity stands on (what `click` takes).
+        static string At(Component c)
+        {
+            Vector3 p = c.transform.position;
+            return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", Mathf.Floor(p.x) + 0.5f, Mathf.Ceil(p.y) - 0.5f);
+        }
+
+        // Buttons the player can reach: active, on a screen not left (IGRunning stays on) and, while an
+        // overlay is up, on an overlay (it covers the screen below).
+        static Button[] Buttons()
+        {
+            bool covered = GameStates.GameStateManager.Get(true)?.HasOverlay() == true;
+            return Active<Button>().Where(b => b.GetComponentInParent<GameStates.GameState>() is var s && (s == null || s.CurrentStatus != GameStates.GameState.Status.FINISHED && (!covered || s.IsOverlayState()))).ToArray();
+        }
+
+        static string ButtonNames() { return string.Join(" ", Buttons().Select(b => b.interactable ? b.name : "(" + b.name + ")").Distinct()); }
+
+        public static T[] Active<T>() where T : Behaviour
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled).ToArray();
+        }
+    }
+}

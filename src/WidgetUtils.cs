@@ -1,0 +1,6 @@
+/// <summary>
+/// Helpers for the widget editor views; WidgetViewItem imports it.
+/// </summary>
+namespace WidgetUtils
+{
+}

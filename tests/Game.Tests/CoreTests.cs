@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameStates;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The playfield as the game plays Levels/TestLevel: spawn scripts drop widgets, belts carry them
+// one cell per beat, junctions route them, the processor merges, terminals take them.
+public class CoreTests : IDisposable
+{
+    readonly string saves = Path.Combine(Path.GetTempPath(), "CoreTests-" + Guid.NewGuid().ToString("N"));
+
+    public CoreTests()
+    {
+        Player.Reset();
+        UnityEngine.Random.InitState(7);
+        Application.persistentDataPath = saves;
+        Player.ResourcesFolder = Path.Combine(RepoRoot(), "Resources");
+        GameHost.Scenes.Register();
+        SceneManager.LoadScene("Main");
+        Player.Frame();
+    }
+
+    public void Dispose()
+    {
+        Player.Reset();
+        if (Directory.Exists(saves)) Directory.Delete(saves, true);
+    }
+
+    static string RepoRoot()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            if (File.Exists(Path.Combine(dir.FullName, "Game.sln"))) return dir.FullName;
+        throw new DirectoryNotFoundException("Game.sln");
+    }
+
+    static bool RunUntil(Func<bool> done, float seconds = 20f)
+    {
+        for (float t = 0f; t < seconds; t += Player.FrameStep)
+        {
+            if (done()) return true;
+            Player.Frame();
+        }
+        return done();
+    }
+
+    // Starts the test level as the calendar would: briefing swiped away, then a speed picked.
+    static void PlayTestLevel()
+    {
+        GameStateManager gsm = GameStateManager.Get();
+        gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { "Levels/TestLevel" }, GameStateManager.UnlockedCutscenesEnum.None);
+        Assert.True(RunUntil(() => gsm.HasOverlay()), "the briefing never came up");
+        Assert.True(RunUntil(() =>
+        {
+            GameHost.Commands.Run("drag -2000 0", TextWriter.Null);
+            return !gsm.HasOverlay();
+        }), "the briefing would not go away");
+        Assert.True(RunUntil(GameStateManager.IsInPreGame), "no speed choice");
+        GameHost.Commands.Run("key SpeedLow", TextWriter.Null);
+        Assert.True(RunUntil(GameStateManager.IsInGameRunning), "the level never ran");
+        GameHost.Commands.Run("key SpeedLow", TextWriter.Null);
+        Assert.True(RunUntil(() => GameStateManager.GetTicker().GlobalRhythm == Metronome.Rhythm.Minim), "the belts never got going");
+    }
+
+    static LogicCell Cell(int x, int y) { return LevelBuilder.Get().GetCell(x, y); }
+
+    static Widget Drop(string widget, int x, int y)
+    {
+        return ResourceManager.Get().Spawn(widget, Cell(x, y).ScreenPos).GetComponent<Widget>();
+    }
+
+    static int TicksPerBeat { get { return Metronome.RhythmToNum(GameStateManager.GetTicker().GlobalRhythm); } }
+
+    [Fact]
+    public void TheSpawnScriptDropsAWidgetThatMovesOneCellPerBeat()
+    {
+        PlayTestLevel();
+        Metronome ticker = GameStateManager.GetTicker();
+        Widget widget = null;
+        Assert.True(RunUntil(() => (widget = Cell(0, 8).GetWidget()) != null && widget.JustSpawned), "SS_TestLevel spawned nothing");
+        int spawnedAt = ticker.Ticks;
+
+        Assert.True(RunUntil(() => Cell(0, 8).GetWidget() != widget));
+        Assert.Same(widget, Cell(1, 8).GetWidget());
+        Assert.InRange(ticker.Ticks - spawnedAt, 1, TicksPerBeat);
+        int firstStep = ticker.Ticks;
+
+        Assert.True(RunUntil(() => Cell(1, 8).GetWidget() != widget));
+        Assert.Same(widget, Cell(2, 8).GetWidget());
+        Assert.Equal(TicksPerBeat, ticker.Ticks - firstStep);
+        Assert.Equal(LogicCell.DirectionEnum.East, widget.Motion.Direction);
+    }
+
+    [Fact]
+    public void ABeltCarriesTheDefaultScriptsWidgetsToTheKillTrigger()
+    {
+        PlayTestLevel();
+        Terminal killTrigger = Cell(15, 11).GetLogicOfType<Terminal>();
+        var taken = new List<string>();
+        killTrigger.OnTerminalTriggerKillCB.AddListener(taken.Add);
+
+        Assert.True(RunUntil(() => taken.Count > 0, 60f), "nothing reached the kill trigger");
+        Assert.Equal("0", taken[0]);
+    }
+
+    [Fact]
+    public void ClickingAJunctionSendsTheNextWidgetTheOtherWay()
+    {
+        PlayTestLevel();
+        LogicCell junction = Cell(4, 8);
+        Assert.Equal(LogicCell.DirectionEnum.East, junction.Direction);
+
+        Vector3 centre = junction.ScreenPos + new Vector3(0.5f, -0.5f, 0f);
+        GameHost.Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", centre.x, centre.y), TextWriter.Null);
+        Assert.Equal(LogicCell.DirectionEnum.North, junction.Direction);
+
+        Widget widget = null;
+        Assert.True(RunUntil(() => (widget = junction.GetWidget()) != null, 60f), "no widget came to the junction");
+        Assert.True(RunUntil(() => junction.GetWidget() != widget));
+        Assert.Same(widget, Cell(4, 7).GetWidget());
+    }
+
+    [Fact]
+    public void AWidgetRunningIntoAHeldOneMakesJunk()
+    {
+        PlayTestLevel();
+        Widget held = Drop("TEST_YWidget", 8, 3);
+        Widget falling = Drop("TEST_YWidget", 8, 2);
+
+        Assert.True(RunUntil(() => held.MarkedForDeletion && falling.MarkedForDeletion, 10f), "the widgets never met");
+        Player.Frame();
+        Widget junk = Cell(8, 3).GetWidget();
+        Assert.NotNull(junk);
+        Assert.True(junk.IsJunk);
+        Assert.Equal(GameStateManager.Get().JunkWidget, junk.WidgetName);
+    }
+
+    [Fact]
+    public void TheProcessorMergesAPassingWidgetWithTheGatesContent()
+    {
+        PlayTestLevel();
+        Widget held = Drop("TEST_BWidget", 8, 3);
+        Drop("TEST_RWidget", 7, 4);
+
+        Assert.True(RunUntil(() => Cell(8, 4).GetWidget() != null && Cell(8, 4).GetWidget().WidgetName == "TEST_PWidget", 10f), "no merge");
+        Assert.True(held.MarkedForDeletion);
+        Assert.True(Cell(8, 4).IsBlocking);
+        Widget merged = Cell(8, 4).GetWidget();
+        Assert.True(RunUntil(() => Cell(9, 4).GetWidget() == merged, 10f), "the merged widget stayed in the processor");
+    }
+
+    [Fact]
+    public void AShipTerminalCountsTheRightWidgetAndFailsTheWrongOne()
+    {
+        PlayTestLevel();
+        Terminal ship = Cell(15, 4).GetLogicOfType<Terminal>();
+        Assert.Equal("TEST_RWidget", ship.target);
+
+        Drop("TEST_RWidget", 14, 4);
+        Assert.True(RunUntil(() => ship.GoodCount == 1, 10f), "the right widget was not counted");
+        Drop("TEST_BWidget", 14, 4);
+        Assert.True(RunUntil(() => ship.BadCount == 1, 10f), "the wrong widget was not failed");
+        Assert.Equal(1, ship.GoodCount);
+        Assert.Equal(2, ship.GetNumConsumed());
+    }
+
+    [Fact]
+    public void AScrabbleBagGivesEveryItemOncePerFill()
+    {
+        var bag = new SpawnpointScript.ScrabbleBag();
+        int refills = 0;
+        bag.OnReplaceCB += () => refills++;
+        string[] items = { "A", "A", "B", "C" };
+        foreach (string item in items) bag.Add(item);
+
+        for (int fill = 0; fill < 3; fill++)
+        {
+            var picked = Enumerable.Range(0, items.Length).Select(i => bag.Pick()).OrderBy(s => s).ToArray();
+            Assert.Equal(items, picked);
+            Assert.Equal(0, bag.Count);
+        }
+        Assert.Equal(2, refills);
+        Assert.Equal(string.Empty, bag.Pick("D"));
+    }
+}

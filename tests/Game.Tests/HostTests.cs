@@ -1,0 +1,82 @@
+using System.IO;
+using System.Linq;
+using GameHost;
+using GameStates;
+using UnityEngine;
+using Xunit;
+
+// The game started through the host's own scenes and played with the player's commands.
+public class HostTests : System.IDisposable
+{
+    readonly StringWriter output = new StringWriter();
+
+    // The splash plays, then the hub is up.
+    public HostTests()
+    {
+        Player.Reset();
+        UnityEngine.Random.InitState(1);
+        Program.Start(Directory.CreateTempSubdirectory("host-test").FullName);
+        Run("wait 8");
+    }
+
+    public void Dispose() { Player.Reset(); }
+
+    void Run(params string[] commands)
+    {
+        foreach (string command in commands) Assert.True(Commands.Run(command, output), command);
+    }
+
+    static string State { get { return Scenes.StateName() + " / " + Scenes.OverlayNames(); } }
+
+    [Fact]
+    public void TheHubLeadsToTheCalendarWhoseFirstDayStartsWeekOnesFirstLevel()
+    {
+        Assert.Equal("FEHub / (none)", State);
+        Run("press Calendar", "wait 3");
+        Assert.Equal("FECalendar / (none)", State);
+        Run("press Week1Day1", "wait 3");
+        Assert.Equal("IGBegin / OLInstruction", State);
+        Assert.Equal("A0_Tomato", GameStateManager.Get().LevelID);
+    }
+
+    // Red tomatoes go on to the ship terminal, the rest down to the trash: the player clicks the
+    // junction in front of the terminal whenever the widget coming up needs the other way.
+    [Fact]
+    public void ALevelSortedAtItsJunctionEndsOnAWonResult()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow");
+        LogicCell junction = LevelBuilder.Get().GetCell(13, 4), before = LevelBuilder.Get().GetCell(12, 4);
+        while (State == "IGRunning / (none)")
+        {
+            Widget next = Object.FindObjectsOfType<Widget>().FirstOrDefault(w => LevelBuilder.Get().GetCellAtPos(w.transform.position) == before);
+            if (next != null && (next.WidgetName == "A0_Red-Tomato") != (junction.Direction == LogicCell.DirectionEnum.East)) Run("click 13.5 6.5");
+            Run("wait 0.25");
+        }
+        Run("wait 8", "look");
+        Assert.Equal("IGResults / (none)", State);
+        Assert.Contains("Continue: Next", output.ToString());
+        Assert.Contains("flaps/displayShippables0: 08/05", output.ToString());
+        Assert.Equal(1, GameStateManager.Get().saveData.LevelProg);
+    }
+
+    [Fact]
+    public void PauseSettingsCreditsAndInstructionsOpenAndClose()
+    {
+        Run("press Settings", "wait 1");
+        Assert.Equal("FEHub / OLSettings", State);
+        Run("press Close", "wait 1");
+        Assert.Equal("FEHub / (none)", State);
+        Run("press Settings", "wait 1", "press Credits", "wait 4");
+        Assert.Equal("FECredits / (none)", State);
+        Run("press Continue", "wait 4");
+        Assert.Equal("FEHub / (none)", State);
+
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "key Back", "wait 1");
+        Assert.Equal("IGRunning / OLPaused", State);
+        Run("press Instructions", "wait 3");
+        Assert.Equal("IGRunning / OLPaused OLInstruction", State);
+        Run("press Continue", "wait 3", "press Resume", "wait 2");
+        Assert.Equal("IGRunning / (none)", State);
+        Assert.True(GameStateManager.IsInGameRunning());
+    }
+}

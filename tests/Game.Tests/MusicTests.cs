@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Player is one static frame loop, so the test classes must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The procedural music as the game plays it: a Synthedestroyer (with the Metronome it reads)
+// rendered by the player's audio pump, one mixed buffer per frame.
+public class MusicTests : IDisposable
+{
+    readonly Synthedestroyer synth;
+
+    public MusicTests()
+    {
+        Player.Reset();
+        GameObject go = new GameObject("Music");
+        go.AddComponent<Metronome>();
+        synth = go.AddComponent<Synthedestroyer>();
+        Player.Frame();
+    }
+
+    public void Dispose()
+    {
+        Player.Reset();
+    }
+
+    static float[] Render(int frames)
+    {
+        List<float> all = new List<float>();
+        Action<float[], int> take = (data, channels) => all.AddRange(data);
+        Player.AudioMixed += take;
+        Player.Frames(frames);
+        Player.AudioMixed -= take;
+        return all.ToArray();
+    }
+
+    static float Rms(float[] samples)
+    {
+        double sum = 0;
+        foreach (float s in samples)
+        {
+            sum += s * s;
+        }
+        return (float)Math.Sqrt(sum / samples.Length);
+    }
+
+    /// <summary>
+    /// Level of the changes from one frame to the next in each channel: the hats and shaker.
+    /// </summary>
+    static float Treble(float[] samples)
+    {
+        float[] steps = new float[samples.Length - 2];
+        for (int i = 0; i < steps.Length; i++)
+        {
+            steps[i] = samples[i + 2] - samples[i];
+        }
+        return Rms(steps);
+    }
+
+    [Fact]
+    public void PlaySongRendersMusicThatChangesWithTheSong()
+    {
+        synth.PlaySong(Synthedestroyer.SongEnum.title);
+        float[] title = Render(120);
+        synth.PlaySong(Synthedestroyer.SongEnum.gameplay_four);
+        float[] gameplay = Render(120);
+
+        Assert.True(Rms(title) > 0.01f);
+        Assert.True(Rms(gameplay) > 0.01f);
+        float[] difference = new float[title.Length];
+        for (int i = 0; i < title.Length; i++)
+        {
+            difference[i] = title[i] - gameplay[i];
+        }
+        Assert.True(Rms(difference) > 0.01f);
+    }
+
+    [Fact]
+    public void MusicIsSilentUntilPlayedAfterStopSongAndWhilePaused()
+    {
+        Assert.All(Render(10), s => Assert.Equal(0f, s));
+
+        synth.PlaySong(Synthedestroyer.SongEnum.gameplay_one);
+        Render(30);
+        synth.StopSong();
+        Assert.All(Render(10), s => Assert.Equal(0f, s));
+
+        synth.PlaySong(Synthedestroyer.SongEnum.gameplay_one);
+        synth.gameObject.SendMessage("OnApplicationPause", true);
+        Assert.All(Render(10), s => Assert.Equal(0f, s));
+    }
+
+    [Fact]
+    public void RaisedIntensityAddsTheHats()
+    {
+        ChordLord.AssignIntensity(0, 1);
+        synth.PlaySong(Synthedestroyer.SongEnum.gameplay_two);
+        float calm = Treble(Render(240));
+        ChordLord.AssignIntensity(4, 7);
+        Assert.Equal(4, ChordLord.intensity);
+        float busy = Treble(Render(240));
+
+        Assert.True(busy > calm * 2f);
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using GameHost;
+using GameStates;
+using UnityEngine;
+using Xunit;
+
+// The screens' own rules: a level's briefing, the calendar's locked days, the door over a paused
+// game and the results belt.
+public class UiTests : IDisposable
+{
+    readonly StringWriter output = new StringWriter();
+
+    public UiTests()
+    {
+        Player.Reset();
+        Program.Start(Directory.CreateTempSubdirectory("ui-test").FullName);
+        Run("wait 8");
+    }
+
+    public void Dispose()
+    {
+        Player.Reset();
+    }
+
+    void Run(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Commands.Run(command, output);
+        }
+    }
+
+    [Fact]
+    public void EveryListedLevelHasABriefingTheInstructionOverlayCanShow()
+    {
+        Assert.Equal(20, LevelBuilder.Get().LevelListing.Length);
+        foreach (string level in LevelBuilder.Get().LevelListing)
+        {
+            InstructionDesc desc;
+            Assert.True(OgmoLoader.LoadXML<InstructionDesc>(level.Trim() + "/InstructionDesc", out desc), level);
+            Assert.Contains(desc.CoverPage.LogoName, new[] { "logo_hd", "logo_hf", "logo_r", "logo_s" });
+            Assert.False(string.IsNullOrEmpty(desc.CoverPage.Shippable0), level);
+            Assert.False(string.IsNullOrEmpty(desc.FlavorText.Text), level);
+        }
+    }
+
+    [Fact]
+    public void OnlyTheDaysUpToTheSavedProgressionCanBePlayed()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day2", "wait 1");
+        Assert.Equal("FECalendar", Scenes.StateName());
+
+        GameStateManager.Get().saveData.SetLevelProgression("A0_Tomato");
+        Run("key Back", "wait 3", "press Calendar", "wait 3", "press Week1Day3", "wait 1");
+        Assert.Equal("FECalendar", Scenes.StateName());
+        Run("press Week1Day2", "wait 3");
+        Assert.Equal("IGBegin", Scenes.StateName());
+        Assert.Equal("A1_Cereal", GameStateManager.Get().LevelID);
+    }
+
+    [Fact]
+    public void ThePausedGameResumesOnceTheDoorIsUpAgain()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3");
+        Assert.True(EOGShutters.Get().IsUp());
+        Run("press Pause", "wait 2");
+        Assert.Equal("OLPaused", Scenes.OverlayNames());
+        Assert.True(EOGShutters.Get().IsDown());
+        Run("press Resume", "wait 0.5");
+        Assert.Equal("OLPaused", Scenes.OverlayNames());
+        Run("wait 2");
+        Assert.Equal("IGRunning / (none)", Scenes.StateName() + " / " + Scenes.OverlayNames());
+        Assert.True(EOGShutters.Get().IsUp());
+    }
+
+    [Fact]
+    public void TheResultsBeltThrowsOutOnlyTheCratesOfTheWrongWidget()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3");
+        Terminal terminal = GameStateManager.Get().GetShippable(0);
+        IGResults.AddWidgetToEOGRecord(1, terminal.target, TerminalEntity.ActionEnum.Ship, terminal);
+        IGResults.AddWidgetToEOGRecord(2, "NotTheTarget", TerminalEntity.ActionEnum.Ship, terminal);
+        GameStateManager.Get().ForceGameEnd();
+        Run("wait 10");
+
+        IGResults results = IGResults.Get();
+        Assert.True(results.IsDoneSequence());
+        Assert.Contains(results.crates, c => c.Record.IsSuccess() && c.gameObject.activeSelf);
+        Assert.Contains(results.crates, c => !c.Record.IsSuccess() && !c.gameObject.activeSelf);
+        Assert.All(results.crates, c => Assert.Equal(c.Record.IsSuccess(), c.gameObject.activeSelf));
+    }
+}
