@@ -50,7 +50,7 @@ namespace GameHost
         }
 
         // The repository's Resources/ folder, looked for above the program and above the working folder.
-        static string FindResources()
+        public static string FindResources()
         {
             foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)

@@ -18,7 +18,7 @@ public class CoreTests : IDisposable
         Player.Reset();
         UnityEngine.Random.InitState(7);
         Application.persistentDataPath = saves;
-        Player.ResourcesFolder = Path.Combine(RepoRoot(), "Resources");
+        Player.ResourcesFolder = GameHost.Program.FindResources();
         GameHost.Scenes.Register();
         SceneManager.LoadScene("Main");
         Player.Frame();
@@ -28,13 +28,6 @@ public class CoreTests : IDisposable
     {
         Player.Reset();
         if (Directory.Exists(saves)) Directory.Delete(saves, true);
-    }
-
-    static string RepoRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (File.Exists(Path.Combine(dir.FullName, "Game.sln"))) return dir.FullName;
-        throw new DirectoryNotFoundException("Game.sln");
     }
 
     static bool RunUntil(Func<bool> done, float seconds = 20f)

@@ -16,7 +16,7 @@ public class DataTests : IDisposable
     {
         Player.Reset();
         Application.persistentDataPath = saves;
-        Player.ResourcesFolder = Path.Combine(RepoRoot(), "Resources");
+        Player.ResourcesFolder = GameHost.Program.FindResources();
         GameHost.Scenes.Register();
         SceneManager.LoadScene("Main");
         Player.Frame();
@@ -28,17 +28,10 @@ public class DataTests : IDisposable
         if (Directory.Exists(saves)) Directory.Delete(saves, true);
     }
 
-    static string RepoRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (File.Exists(Path.Combine(dir.FullName, "Game.sln"))) return dir.FullName;
-        throw new DirectoryNotFoundException("Game.sln");
-    }
-
     // The widget names (string literals such as "A0_Green", or "0".."5") in the source of one SS_ class.
     static IEnumerable<string> WidgetsNamedBy(string scriptClass)
     {
-        foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot(), "src"), "SS_*.cs"))
+        foreach (string file in Directory.GetFiles(Path.Combine(GameHost.Program.FindResources(), "..", "src"), "SS_*.cs"))
         {
             string code = Regex.Replace(File.ReadAllText(file), @"/\*.*?\*/|//[^\n]*", "", RegexOptions.Singleline);
             string[] parts = Regex.Split(code, @"\bclass\s+(SS_\w+)");
