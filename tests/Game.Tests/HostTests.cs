@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameHost;
@@ -57,6 +58,22 @@ public class HostTests : System.IDisposable
         Assert.Contains("Continue: Next", output.ToString());
         Assert.Contains("flaps/displayShippables0: 08/05", output.ToString());
         Assert.Equal(1, GameStateManager.Get().saveData.LevelProg);
+    }
+
+    // Each page waits for a click once its item has come in; after the last one the gallery is back.
+    [Fact]
+    public void AGalleryCutsceneShowsItsPagesInTurnAndReturnsToTheGallery()
+    {
+        GameStateManager.Get().saveData.UnlockCutscene(GameStateManager.UnlockedCutscenesEnum.Intro);
+        Run("press Cutscenes", "wait 2", "press Intro", "wait 3");
+        var pages = new List<string>();
+        while (State == "FECutscene / (none)" && pages.Count < 5)
+        {
+            pages.Add(Object.FindObjectOfType<Cutscene.CutsceneManager>().CurrentPage.name);
+            Run("click 0 0", "wait 3");
+        }
+        Assert.Equal(new[] { "page0(Clone)", "page1(Clone)", "page2(Clone)" }, pages);
+        Assert.Equal("FECutsceneSelect / (none)", State);
     }
 
     [Fact]
