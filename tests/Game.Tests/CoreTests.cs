@@ -1,34 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameStates;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The playfield as the game plays Levels/TestLevel: spawn scripts drop widgets, belts carry them
 // one cell per beat, junctions route them, the processor merges, terminals take them.
-public class CoreTests : IDisposable
+public class CoreTests : MainSceneTest
 {
-    readonly string saves = Path.Combine(Path.GetTempPath(), "CoreTests-" + Guid.NewGuid().ToString("N"));
-
-    public CoreTests()
-    {
-        Player.Reset();
-        UnityEngine.Random.InitState(7);
-        Application.persistentDataPath = saves;
-        Player.ResourcesFolder = GameHost.Program.FindResources();
-        GameHost.Scenes.Register();
-        SceneManager.LoadScene("Main");
-        Player.Frame();
-    }
-
-    public void Dispose()
-    {
-        Player.Reset();
-        if (Directory.Exists(saves)) Directory.Delete(saves, true);
-    }
+    public CoreTests() : base(7) { }
 
     static bool RunUntil(Func<bool> done, float seconds = 20f)
     {

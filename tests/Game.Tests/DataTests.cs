@@ -4,30 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The levels in Resources/ as the game loads them: the Ogmo project, each listed level, its merge graph.
-public class DataTests : IDisposable
+public class DataTests : MainSceneTest
 {
-    readonly string saves = Path.Combine(Path.GetTempPath(), "DataTests-" + Guid.NewGuid().ToString("N"));
-
-    public DataTests()
-    {
-        Player.Reset();
-        Application.persistentDataPath = saves;
-        Player.ResourcesFolder = GameHost.Program.FindResources();
-        GameHost.Scenes.Register();
-        SceneManager.LoadScene("Main");
-        Player.Frame();
-    }
-
-    public void Dispose()
-    {
-        Player.Reset();
-        if (Directory.Exists(saves)) Directory.Delete(saves, true);
-    }
-
     // The widget names (string literals such as "A0_Green", or "0".."5") in the source of one SS_ class.
     static IEnumerable<string> WidgetsNamedBy(string scriptClass)
     {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Player is one static frame loop, so the test classes must not run at the same time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // The procedural music as the game plays it: a Synthedestroyer (with the Metronome it reads)
 // rendered by the player's audio pump, one mixed buffer per frame.
 public class MusicTests : IDisposable
