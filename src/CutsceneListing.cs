@@ -6,18 +6,16 @@ using UnityEngine.UI;
 /// behind its locked cover otherwise. Its button calls FECutsceneSelect.PlayCutscene with the
 /// listing's index (0 Intro ... 5 BadEnding).
 /// </summary>
-public class CutsceneListing : MonoBehaviour
-{
-    public GameStateManager.UnlockedCutscenesEnum cutscene;
-    [SerializeField]
-    private Button button;
-    [SerializeField]
-    private GameObject lockedCover;
+public class CutsceneListing : MonoBehaviour {
+	public GameStateManager.UnlockedCutscenesEnum cutscene;
+	[SerializeField]
+	private Button button;
+	[SerializeField]
+	private GameObject lockedCover;
 
-    public void Reset()
-    {
-        bool unlocked = GameStateManager.Get(false).saveData.IsCutsceneUnlocked(cutscene);
-        button.interactable = unlocked;
-        lockedCover.SetActive(!unlocked);
-    }
+	public void Reset() {
+		bool unlocked = GameStateManager.Get(false).saveData.IsCutsceneUnlocked(cutscene);
+		button.interactable = unlocked;
+		lockedCover.SetActive(!unlocked);
+	}
 }

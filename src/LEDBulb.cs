@@ -8,43 +8,43 @@ using UnityEngine.UI;
 [RequireComponent(typeof(Image))]
 public class LEDBulb : MonoBehaviour
 {
-    public Color litColor = Color.red;
-    public Color unlitColor = new Color(0.25f, 0f, 0f, 1f);
-    public float fadeTime = 0.2f;
+	public Color litColor = Color.red;
+	public Color unlitColor = new Color(0.25f, 0f, 0f, 1f);
+	public float fadeTime = 0.2f;
 
-    private Image image;
-    private float holdTimer;
-    private float fadeTimer;
+	private Image image;
+	private float holdTimer;
+	private float fadeTimer;
 
-    public void Light(float speed)
-    {
-        holdTimer = speed;
-        fadeTimer = fadeTime;
-        Bulb.color = litColor;
-    }
+	public void Light(float speed)
+	{
+		holdTimer = speed;
+		fadeTimer = fadeTime;
+		Bulb.color = litColor;
+	}
 
-    private Image Bulb
-    {
-        get
-        {
-            if (image == null)
-            {
-                image = GetComponent<Image>();
-            }
-            return image;
-        }
-    }
+	private Image Bulb
+	{
+		get
+		{
+			if (image == null)
+			{
+				image = GetComponent<Image>();
+			}
+			return image;
+		}
+	}
 
-    private void Update()
-    {
-        if (holdTimer > 0f)
-        {
-            holdTimer -= Time.deltaTime;
-        }
-        else if (fadeTimer > 0f)
-        {
-            fadeTimer -= Time.deltaTime;
-            Bulb.color = Color.Lerp(unlitColor, litColor, fadeTime > 0f ? Mathf.Clamp01(fadeTimer / fadeTime) : 0f);
-        }
-    }
+	private void Update()
+	{
+		if (holdTimer > 0f)
+		{
+			holdTimer -= Time.deltaTime;
+		}
+		else if (fadeTimer > 0f)
+		{
+			fadeTimer -= Time.deltaTime;
+			Bulb.color = Color.Lerp(unlitColor, litColor, fadeTime > 0f ? Mathf.Clamp01(fadeTimer / fadeTime) : 0f);
+		}
+	}
 }

@@ -6,12 +6,12 @@ using UnityEngine;
 */
 public static class SaveDataV01
 {
-    public const int VERSION = 1;
+	public const int VERSION = 1;
 
-    public static readonly string[] Keys = new string[] { "Version", "LevelProg", "Cutscenes", "Scores", "Attempts" };
+	public static readonly string[] Keys = new string[] { "Version", "LevelProg", "Cutscenes", "Scores", "Attempts" };
 
-    public static bool MatchesOldVersion( uint checksum, int version )
-    {
-        return version == VERSION && checksum == SaveDataV00.Checksum( Keys );
-    }
+	public static bool MatchesOldVersion( uint checksum, int version )
+	{
+		return version == VERSION && checksum == SaveDataV00.Checksum( Keys );
+	}
 }
