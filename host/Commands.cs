@@ -1,4 +1,4 @@
-// The player's commands, one a line, run between frames: wait, click, press, key, drag, look, quit.
+// The player's commands, one a line, run between frames: wait, click, press, key, drag, look, replay, quit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -26,8 +26,9 @@ namespace GameHost
                     case "key": Key(w[1]); break;
                     case "drag": Drag(Number(w[1]), Number(w[2]), output); break;
                     case "look": Look(output); break;
+                    case "replay": Replay(output); break;
                     case "quit": return false;
-                    default: output.WriteLine("unknown command: " + w[0] + " (wait, click, press, key, drag, look, quit)"); break;
+                    default: output.WriteLine("unknown command: " + w[0] + " (wait, click, press, key, drag, look, replay, quit)"); break;
                 }
             }
             catch (IndexOutOfRangeException) { output.WriteLine("missing argument: " + line); }
@@ -84,6 +85,14 @@ namespace GameHost
             }
             (target as IEndDragHandler)?.OnEndDrag(e);
             Player.Frame();
+        }
+
+        // Asks the ReplayManager, by the engine's message, to play the newest replay when the next level starts.
+        static void Replay(TextWriter output)
+        {
+            GameStates.GameStateManager gsm = GameStates.GameStateManager.Get(true);
+            if (gsm != null) gsm.gameObject.SendMessage("PlayRecording");
+            if (gsm == null || !gsm.replays.IsReplaying()) output.WriteLine("no replay to play");
         }
 
         // The active state, the overlays, the buttons and the text of every active Text; in a level also

@@ -3,9 +3,10 @@ using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
 
 /// <summary>
-/// Keeps the game's achievements (the ids in GPGSIds) with their progress, and reports them to the
-/// achievements service on Submit. The service is outside the game: here each report goes to a
-/// local achievement record, and the progress is kept in PlayerPrefs under the achievement's id.
+/// Keeps the game's achievements (the ids in GPGSIds) with their progress, and reports each change
+/// to the achievements service as it is made. The service is outside the game: here each report
+/// goes to a local achievement record, and the progress is kept in PlayerPrefs under the
+/// achievement's id.
 /// </summary>
 public class SocialManager : MonoBehaviour
 {
@@ -131,23 +132,31 @@ public class SocialManager : MonoBehaviour
     {
         for (int i = 1; i < achievements.Length; ++i)
         {
-            AchievementInfo info = achievements[i];
-            if (info.Dirty)
-            {
-                info.Dirty = false;
-                PlayerPrefs.SetInt(info.Achievement.id, info.GetProgressCount());
-                info.Achievement.ReportProgress(success => GameStateManager.Log("Achievement " + info.Achievement.id + " at " + info.Achievement.percentCompleted + "% reported: " + success));
-            }
+            Keep(achievements[i]);
         }
-        PlayerPrefs.Save();
     }
 
+    /// <summary>
+    /// Progress is kept and reported as soon as it is made, as the service takes an increment.
+    /// </summary>
     private void Increment(AchievementEnum achievement, int amount)
     {
         AchievementInfo info = GetAchievement(achievement);
         if (info != null && amount > 0)
         {
             info.SetProgress(info.GetProgressCount() + Mathf.Min(amount, info.GetMaxCount()));
+            Keep(info);
+        }
+    }
+
+    private void Keep(AchievementInfo info)
+    {
+        if (info.Dirty)
+        {
+            info.Dirty = false;
+            PlayerPrefs.SetInt(info.Achievement.id, info.GetProgressCount());
+            PlayerPrefs.Save();
+            info.Achievement.ReportProgress(success => GameStateManager.Log("Achievement " + info.Achievement.id + " at " + info.Achievement.percentCompleted + "% reported: " + success));
         }
     }
 }

@@ -546,7 +546,7 @@ namespace GameStates
 
 		/// <summary>
 		/// Called by BuildLevel: the level waits in pre-game (speed choice) with the ticker running.
-		/// First-run levels hide the speed panel, so they start at once.
+		/// First-run levels hide the speed panel, so they start at once, at the level's start speed.
 		/// </summary>
 		public void StartGameTimer(int seconds, float startSpeed)
 		{
@@ -554,15 +554,37 @@ namespace GameStates
 			TimeExhausted = 0f;
 			TimeRemainingVisual = 1f;
 			pregame = !isOOBE;
+			SetPlaySpeed(startSpeed);
 			if (GetTicker() != null)
 			{
 				GetTicker().Play();
 			}
 		}
 
+		/// <summary>
+		/// The speed chosen before play (0.5, 0.75 or 1: Minim, Quaver or Semiquaver) is the one the
+		/// level starts running at; a choice made later is the side panel's own.
+		/// </summary>
 		public void SignalPregameOver(float speed)
 		{
+			if (pregame)
+			{
+				SetPlaySpeed(speed);
+			}
 			pregame = false;
+		}
+
+		/// <summary>
+		/// The side panel sets its counter to its start value when play starts, so the speed, a
+		/// fraction of the panel (Metronome.FloatToRhythm), becomes that start value.
+		/// </summary>
+		private void SetPlaySpeed(float speed)
+		{
+			SidePanel panel = FindObjectOfType<SidePanel>();
+			if (panel != null)
+			{
+				panel.sidePanelInit = Mathf.RoundToInt(speed * panel.maxSidePanel);
+			}
 		}
 
 		public void ForceGameEnd()

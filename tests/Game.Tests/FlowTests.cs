@@ -126,10 +126,10 @@ public class FlowTests : IDisposable
     static string State { get { return Scenes.StateName() + " / " + Scenes.OverlayNames(); } }
 
     // From the hub to the first day of week one, past its briefing and the speed choice.
-    GameStateManager PlayFirstDay()
+    GameStateManager PlayFirstDay(string speed = "SpeedLow")
     {
         Program.Start(Application.persistentDataPath);
-        Run("wait 8", "press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
+        Run("wait 8", "press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key " + speed, "wait 1");
         Assert.Equal("IGRunning / (none)", State);
         return GameStateManager.Get();
     }
@@ -160,9 +160,34 @@ public class FlowTests : IDisposable
         Assert.Equal(0, gsm.saveData.GetLevelAttempts("A0_Tomato"));
     }
 
-    class ReplayPlayer : ReplayManager
+    // The speed pressed before play is the one the level runs at; the first-run levels, which have
+    // no speed choice, run at their level's start speed (0.5: Minim).
+    [Fact]
+    public void ALevelRunsAtTheSpeedChosenBeforePlayOrElseAtItsStartSpeed()
     {
-        public bool Load() { return PlayRecording(); }
+        GameStateManager gsm = PlayFirstDay("SpeedHigh");
+        Assert.Equal(Metronome.Rhythm.Semiquaver, GameStateManager.GetTicker().GlobalRhythm);
+
+        gsm.StartOOBE();
+        Run("wait 4", "press Continue", "wait 3");
+        Assert.Equal("IGRunning / (none)", State);
+        Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
+    }
+
+    // Each level's results count a day worked, kept at once, so it outlasts the run it was made in.
+    [Fact]
+    public void AchievementProgressIsKeptAcrossRuns()
+    {
+        for (int run = 0; run < 2; run++)
+        {
+            Player.Reset();
+            PlayFirstDay().ForceGameEnd();
+            Run("wait 20", "press Continue", "wait 3");
+        }
+        Player.Reset();
+        Program.Start(Application.persistentDataPath);
+        Run("wait 8");
+        Assert.Equal(2, GameStateManager.Get().social.GetAchievement(SocialManager.AchievementEnum.HardWorking).GetProgressCount());
     }
 
     [Fact]
@@ -180,10 +205,8 @@ public class FlowTests : IDisposable
         Assert.Equal(Replay.GameEvent.SetMinim, replay.PopEvent(events[0]));
         Assert.Equal(Replay.GameEvent.ForceEOG, replay.PopEvent(events[1]));
 
-        ReplayPlayer player = gsm.gameObject.AddComponent<ReplayPlayer>();
-        gsm.replays = player;
-        Assert.True(player.Load());
-        Run("press Restart", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 6");
+        Run("replay", "press Restart", "wait 3", "press Continue", "wait 9");
+        Assert.Equal("", output.ToString());
         Assert.Equal("IGResults / (none)", State);
         Assert.InRange(gsm.TimeExhausted, ended - 0.5f, ended + 0.5f);
     }

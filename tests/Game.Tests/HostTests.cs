@@ -45,7 +45,7 @@ public class HostTests : System.IDisposable
     [Fact]
     public void ALevelSortedAtItsJunctionEndsOnAWonResult()
     {
-        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow");
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedMed");
         LogicCell junction = LevelBuilder.Get().GetCell(13, 4), before = LevelBuilder.Get().GetCell(12, 4);
         while (State == "IGRunning / (none)")
         {
