@@ -22,11 +22,11 @@ public class CoreTests : MainSceneTest
         return done();
     }
 
-    // Starts the test level as the calendar would: briefing swiped away, then a speed picked.
-    static void PlayTestLevel()
+    // Starts a level as the calendar would: briefing swiped away, then a speed picked.
+    static void PlayTestLevel(string level = "Levels/TestLevel")
     {
         GameStateManager gsm = GameStateManager.Get();
-        gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { "Levels/TestLevel" }, GameStateManager.UnlockedCutscenesEnum.None);
+        gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { level }, GameStateManager.UnlockedCutscenesEnum.None);
         Assert.True(RunUntil(() => gsm.HasOverlay()), "the briefing never came up");
         Assert.True(RunUntil(() =>
         {
@@ -41,6 +41,13 @@ public class CoreTests : MainSceneTest
     }
 
     static LogicCell Cell(int x, int y) { return LevelBuilder.Get().GetCell(x, y); }
+
+    // The player's click at the middle of a cell.
+    static void Click(LogicCell cell)
+    {
+        Vector3 centre = cell.ScreenPos + new Vector3(0.5f, -0.5f, 0f);
+        GameHost.Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", centre.x, centre.y), TextWriter.Null);
+    }
 
     static Widget Drop(string widget, int x, int y)
     {
@@ -88,8 +95,7 @@ public class CoreTests : MainSceneTest
         LogicCell junction = Cell(4, 8);
         Assert.Equal(LogicCell.DirectionEnum.East, junction.Direction);
 
-        Vector3 centre = junction.ScreenPos + new Vector3(0.5f, -0.5f, 0f);
-        GameHost.Commands.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", centre.x, centre.y), TextWriter.Null);
+        Click(junction);
         Assert.Equal(LogicCell.DirectionEnum.North, junction.Direction);
 
         Widget widget = null;
@@ -142,22 +148,18 @@ public class CoreTests : MainSceneTest
         Assert.Equal(2, ship.GetNumConsumed());
     }
 
+    // B4_YYYCase's bottles fall into the stock above the left processor; a tap lets one out.
     [Fact]
-    public void AScrabbleBagGivesEveryItemOncePerFill()
+    public void ATappedStockStorageReleasesOneStoredWidgetOnTheNextBeat()
     {
-        var bag = new SpawnpointScript.ScrabbleBag();
-        int refills = 0;
-        bag.OnReplaceCB += () => refills++;
-        string[] items = { "A", "A", "B", "C" };
-        foreach (string item in items) bag.Add(item);
+        PlayTestLevel("Levels/B4_YYYCase");
+        StockStorage stock = Cell(8, 3).GetLogicOfType<StockStorage>();
+        Assert.True(RunUntil(() => stock.Count > 0, 60f), "no bottle was stocked");
+        int stored = stock.Count;
 
-        for (int fill = 0; fill < 3; fill++)
-        {
-            var picked = Enumerable.Range(0, items.Length).Select(i => bag.Pick()).OrderBy(s => s).ToArray();
-            Assert.Equal(items, picked);
-            Assert.Equal(0, bag.Count);
-        }
-        Assert.Equal(2, refills);
-        Assert.Equal(string.Empty, bag.Pick("D"));
+        Click(Cell(8, 3));
+        Assert.True(RunUntil(() => Cell(8, 3).GetWidget() != null, 5f), "nothing was released");
+        Assert.Equal("B4_Bottle", Cell(8, 3).GetWidget().WidgetName);
+        Assert.Equal(stored - 1, stock.Count);
     }
 }

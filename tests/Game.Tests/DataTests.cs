@@ -1,49 +1,51 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using GameStates;
 using UnityEngine;
 using Xunit;
 
-// The levels in Resources/ as the game loads them: the Ogmo project, each listed level, its merge graph.
+// The levels in Resources/ as the game plays them: the calendar's 20 and the first-run queue, each
+// with its briefing, its spawnpoints and terminals, and spawn scripts that drop only widgets of its
+// merge graph.
 public class DataTests : MainSceneTest
 {
-    // The widget names (string literals such as "A0_Green", or "0".."5") in the source of one SS_ class.
-    static IEnumerable<string> WidgetsNamedBy(string scriptClass)
+    static bool RunUntil(Func<bool> done, float seconds)
     {
-        foreach (string file in Directory.GetFiles(Path.Combine(GameHost.Program.FindResources(), "..", "src"), "SS_*.cs"))
-        {
-            string code = Regex.Replace(File.ReadAllText(file), @"/\*.*?\*/|//[^\n]*", "", RegexOptions.Singleline);
-            string[] parts = Regex.Split(code, @"\bclass\s+(SS_\w+)");
-            for (int i = 1; i < parts.Length; i += 2)
-                if (parts[i] == scriptClass)
-                    return Regex.Matches(parts[i + 1], "\"([A-Za-z0-9]+_[A-Za-z0-9-]+|[0-9]+)\"").Select(m => m.Groups[1].Value).Distinct().ToList();
-        }
-        throw new FileNotFoundException(scriptClass);
+        for (float t = 0f; t < seconds && !done(); t += Player.FrameStep) Player.Frame();
+        return done();
     }
 
-    // The calendar's 20 levels and the first-run queue, built as IGBegin builds them.
     [Fact]
-    public void EveryLevelBuildsItsSpawnpointsAndTerminalsAndHoldsItsScriptsWidgets()
+    public void EveryLevelIsBriefedBuiltAndSpawnsOnlyWidgetsOfItsMergeGraph()
     {
         LevelBuilder builder = LevelBuilder.Get();
+        GameStateManager gsm = GameStateManager.Get();
         Assert.Equal(20, builder.LevelListing.Length);
-        foreach (string path in builder.LevelListing.Concat(GameStates.GameStateManager.Get(false).OOBELevels))
+        foreach (string path in builder.LevelListing.Select(l => l.Trim()).Concat(gsm.OOBELevels))
         {
             int errors = Debug.ErrorCount;
-            Assert.True(WidgetBuilder.Get().LoadWidgets(path + "/MergeOrder", "Global Pool"), path);
-            LevelBuilder.LoadLevel(path);
+            InstructionDesc desc;
+            Assert.True(OgmoLoader.LoadXML<InstructionDesc>(path + "/InstructionDesc", out desc), path);
+            Assert.Contains(desc.CoverPage.LogoName, new[] { "logo_hd", "logo_hf", "logo_r", "logo_s" });
+            Assert.False(string.IsNullOrEmpty(desc.CoverPage.Shippable0), path);
+            Assert.False(string.IsNullOrEmpty(desc.FlavorText.Text), path);
+
+            gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { path }, GameStateManager.UnlockedCutscenesEnum.None);
+            Assert.True(RunUntil(() => gsm.HasOverlay(), 10f), path + ": no briefing");
+            Assert.True(RunUntil(() => { GameHost.Commands.Run("drag -2000 0", TextWriter.Null); return !gsm.HasOverlay(); }, 20f), path);
+            GameHost.Commands.Run("key SpeedHigh", TextWriter.Null);
+            Assert.True(RunUntil(GameStateManager.IsInGameRunning, 10f), path + " never ran");
+
             LevelDefinition level = OgmoLoader.Get().Level;
-            Spawnpoint[] spawns = builder.spawnEntities.GetComponentsInChildren<Spawnpoint>();
-            Assert.NotEmpty(spawns);
-            Assert.Equal(level.Logic.Spawn_Logic.Count, spawns.Length);
+            Assert.Equal(level.Logic.Spawn_Logic.Count, builder.spawnEntities.GetComponentsInChildren<Spawnpoint>().Length);
             Assert.Equal(level.Logic.Terminal_Logic.Count, builder.terminalEntities.GetComponentsInChildren<Terminal>().Length);
             MergeXMLData graph;
             Assert.True(WidgetBuilder.LoadMergeXMLData(path + "/MergeOrder", out graph), path);
-            foreach (Spawnpoint spawn in spawns)
-                foreach (string widget in WidgetsNamedBy(spawn.ScriptName))
-                    Assert.True(graph.Widgets.Exists(w => w.Name == widget), path + ": " + spawn.ScriptName + " spawns " + widget);
+            RunUntil(() => false, 12f);
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Widget>());
+            foreach (Widget widget in UnityEngine.Object.FindObjectsOfType<Widget>())
+                Assert.True(widget.IsJunk || graph.Widgets.Exists(w => w.Name == widget.WidgetName), path + " spawned " + widget.WidgetName);
             Assert.Equal(errors, Debug.ErrorCount);
         }
     }

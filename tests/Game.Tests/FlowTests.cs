@@ -140,11 +140,17 @@ public class FlowTests : IDisposable
         for (int i = 0; i < count; i++) IGResults.AddWidgetToEOGRecord(i, terminal.target, TerminalEntity.ActionEnum.Ship, terminal);
     }
 
+    // Everything trashed (the junction before the terminal turned South) until the time runs out
+    // loses the level.
     [Fact]
     public void ALostLevelGoesBackToItsDayAndAWonOneOpensTheNext()
     {
         GameStateManager gsm = PlayFirstDay();
-        gsm.ForceGameEnd();
+        Run("click 13.5 6.5", "wait 80");
+        Assert.Equal("IGRunning / (none)", State);
+        Run("wait 15");
+        Assert.Equal("IGResults / (none)", State);
+        Assert.Equal(0f, gsm.TimeRemaining);
         Run("wait 20", "press Continue", "wait 3");
         Assert.Equal("FECalendar / (none)", State);
         Assert.Equal(0, gsm.saveData.LevelProg);
@@ -158,6 +164,27 @@ public class FlowTests : IDisposable
         Assert.Equal("A1_Cereal", gsm.LevelID);
         Assert.Equal(1, gsm.saveData.LevelProg);
         Assert.Equal(0, gsm.saveData.GetLevelAttempts("A0_Tomato"));
+    }
+
+    // The week's last day won: its cutscene plays and week two's playlist starts.
+    [Fact]
+    public void WinningAWeeksLastDayPlaysItsCutsceneThenStartsTheNextWeek()
+    {
+        Program.Start(Application.persistentDataPath);
+        Run("wait 8");
+        GameStateManager gsm = GameStateManager.Get();
+        gsm.saveData.SetLevelProgression("A3_Doughnuts");
+        Run("press Calendar", "wait 3", "press Week1Day5", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
+        Assert.Equal("A4_Bread", gsm.LevelID);
+        Ship(gsm, gsm.GetShippable(0).quota);
+        gsm.ForceGameEnd();
+        Run("wait 20", "press Continue", "wait 3");
+        Assert.Equal("FECutscene / (none)", State);
+        for (int i = 0; i < 10 && State == "FECutscene / (none)"; i++) Run("click 0 0", "wait 3");
+        Assert.Equal("IGBegin / OLInstruction", State);
+        Assert.Equal("B0_Pizza", gsm.LevelID);
+        Assert.True(gsm.saveData.IsCutsceneUnlocked(GameStateManager.UnlockedCutscenesEnum.Week1));
+        Assert.Equal(5, gsm.saveData.LevelProg);
     }
 
     class ReplayPlayer : ReplayManager

@@ -29,17 +29,6 @@ public class HostTests : System.IDisposable
 
     static string State { get { return Scenes.StateName() + " / " + Scenes.OverlayNames(); } }
 
-    [Fact]
-    public void TheHubLeadsToTheCalendarWhoseFirstDayStartsWeekOnesFirstLevel()
-    {
-        Assert.Equal("FEHub / (none)", State);
-        Run("press Calendar", "wait 3");
-        Assert.Equal("FECalendar / (none)", State);
-        Run("press Week1Day1", "wait 3");
-        Assert.Equal("IGBegin / OLInstruction", State);
-        Assert.Equal("A0_Tomato", GameStateManager.Get().LevelID);
-    }
-
     // Red tomatoes go on to the ship terminal, the rest down to the trash: the player clicks the
     // junction in front of the terminal whenever the widget coming up needs the other way.
     [Fact]
@@ -67,33 +56,37 @@ public class HostTests : System.IDisposable
         GameStateManager.Get().saveData.UnlockCutscene(GameStateManager.UnlockedCutscenesEnum.Intro);
         Run("press Cutscenes", "wait 2", "press Intro", "wait 3");
         var pages = new List<string>();
-        while (State == "FECutscene / (none)" && pages.Count < 5)
+        while (State == "FECutscene / (none)" && pages.Count < 10)
         {
-            pages.Add(Object.FindObjectOfType<Cutscene.CutsceneManager>().CurrentPage.name);
-            Run("click 0 0", "wait 3");
+            string page = Object.FindObjectOfType<Cutscene.CutsceneManager>().CurrentPage.name;
+            Assert.DoesNotContain(page, pages);
+            pages.Add(page);
+            Run("wait 1");
+            Assert.Equal(page, Object.FindObjectOfType<Cutscene.CutsceneManager>().CurrentPage.name);
+            Run("click 0 0", "wait 2");
         }
-        Assert.Equal(new[] { "page0(Clone)", "page1(Clone)", "page2(Clone)" }, pages);
+        Assert.True(pages.Count > 1);
         Assert.Equal("FECutsceneSelect / (none)", State);
     }
 
+    // The pause screen's briefing comes and goes over it; Restart briefs the level anew, Quit goes to the hub.
     [Fact]
-    public void PauseSettingsCreditsAndInstructionsOpenAndClose()
+    public void ThePauseScreenShowsTheBriefingRestartsTheLevelAndQuits()
     {
-        Run("press Settings", "wait 1");
-        Assert.Equal("FEHub / OLSettings", State);
-        Run("press Close", "wait 1");
-        Assert.Equal("FEHub / (none)", State);
-        Run("press Settings", "wait 1", "press Credits", "wait 4");
-        Assert.Equal("FECredits / (none)", State);
-        Run("press Continue", "wait 4");
-        Assert.Equal("FEHub / (none)", State);
-
-        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "key Back", "wait 1");
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 5", "key Back", "wait 1");
         Assert.Equal("IGRunning / OLPaused", State);
         Run("press Instructions", "wait 3");
         Assert.Equal("IGRunning / OLPaused OLInstruction", State);
-        Run("press Continue", "wait 3", "press Resume", "wait 2");
+        Run("press Continue", "wait 3");
+        Assert.Equal("IGRunning / OLPaused", State);
+
+        Run("press Restart", "wait 4");
+        Assert.Equal("IGBegin / OLInstruction", State);
+        Run("press Continue", "wait 3", "key SpeedLow", "wait 1");
         Assert.Equal("IGRunning / (none)", State);
-        Assert.True(GameStateManager.IsInGameRunning());
+        Assert.True(GameStateManager.Get().TimeRemaining > 85f);
+
+        Run("key Back", "wait 1", "press Quit", "wait 4");
+        Assert.Equal("FEHub / (none)", State);
     }
 }

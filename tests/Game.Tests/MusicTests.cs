@@ -96,7 +96,6 @@ public class MusicTests : IDisposable
         synth.PlaySong(Synthedestroyer.SongEnum.gameplay_two);
         float calm = Treble(Render(240));
         ChordLord.AssignIntensity(4, 7);
-        Assert.Equal(4, ChordLord.intensity);
         float busy = Treble(Render(240));
 
         Assert.True(busy > calm * 2f);

@@ -5,7 +5,7 @@ using GameStates;
 using UnityEngine;
 using Xunit;
 
-// The screens' own rules: a level's briefing, the calendar's locked days, the door over a paused
+// The screens' own rules: the calendar's locked days, the door over a paused
 // game and the results belt.
 public class UiTests : IDisposable
 {
@@ -28,20 +28,6 @@ public class UiTests : IDisposable
         foreach (string command in commands)
         {
             Commands.Run(command, output);
-        }
-    }
-
-    [Fact]
-    public void EveryListedLevelHasABriefingTheInstructionOverlayCanShow()
-    {
-        Assert.Equal(20, LevelBuilder.Get().LevelListing.Length);
-        foreach (string level in LevelBuilder.Get().LevelListing)
-        {
-            InstructionDesc desc;
-            Assert.True(OgmoLoader.LoadXML<InstructionDesc>(level.Trim() + "/InstructionDesc", out desc), level);
-            Assert.Contains(desc.CoverPage.LogoName, new[] { "logo_hd", "logo_hf", "logo_r", "logo_s" });
-            Assert.False(string.IsNullOrEmpty(desc.CoverPage.Shippable0), level);
-            Assert.False(string.IsNullOrEmpty(desc.FlavorText.Text), level);
         }
     }
 
