@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameStates;
@@ -42,9 +43,10 @@ public class DataTests : MainSceneTest
             Assert.Equal(level.Logic.Terminal_Logic.Count, builder.terminalEntities.GetComponentsInChildren<Terminal>().Length);
             MergeXMLData graph;
             Assert.True(WidgetBuilder.LoadMergeXMLData(path + "/MergeOrder", out graph), path);
-            RunUntil(() => false, 12f);
-            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Widget>());
-            foreach (Widget widget in UnityEngine.Object.FindObjectsOfType<Widget>())
+            var seen = new HashSet<Widget>();
+            RunUntil(() => { seen.UnionWith(UnityEngine.Object.FindObjectsOfType<Widget>()); return false; }, 12f);
+            Assert.True(seen.Count > 0, path + " spawned nothing");
+            foreach (Widget widget in seen)
                 Assert.True(widget.IsJunk || graph.Widgets.Exists(w => w.Name == widget.WidgetName), path + " spawned " + widget.WidgetName);
             Assert.Equal(errors, Debug.ErrorCount);
         }
