@@ -87,7 +87,7 @@ namespace GameHost
         }
 
         // The active state, the overlays, the buttons and the text of every active Text; in a level also
-        // the counters and the board: the junctions a click toggles and the widgets, at world points.
+        // the counters and the board: the junctions a click toggles, the widgets and the lamps, at world points.
         public static void Look(TextWriter output)
         {
             GameStates.GameStateManager gsm = GameStates.GameStateManager.Get(true);
@@ -104,6 +104,8 @@ namespace GameHost
             if (!inLevel) return;
             output.WriteLine("  junctions: " + string.Join(", ", Active<Junction>().Where(j => j.Cell != null && j.Cell.canToggleDir).Select(j => At(j) + " " + j.Cell.Direction)));
             output.WriteLine("  widgets: " + string.Join(", ", Active<Widget>().Select(w => w.WidgetName + " " + At(w))));
+            Lamp[] lamps = Active<Lamp>().Where(l => l.IsCreated).ToArray();   // hung from the level's lamp tiles
+            if (lamps.Length > 0) output.WriteLine("  lamps: " + string.Join(", ", lamps.Select(l => At(l) + (l.IsLit ? " lit" : " dark"))));
         }
 
         // The world point at the middle of the cell an entity stands on (what `click` takes).

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine, written from the game's calls: box colliders, Physics2D.Raycast and
-// Physics.Raycast as hit tests against axis-aligned boxes, layers, and inert rigid bodies and joints.
+// Physics.Raycast as hit tests against axis-aligned boxes, layers, rigid bodies that hold the pushes
+// they get, and inert joints.
 using System;
 using System.Collections.Generic;
 
@@ -175,10 +176,16 @@ namespace UnityEngine
 
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
-    // Inert: the game's lamp chain swings only for the eye.
+    // Holds the velocity that pushes give it (a mass of 1: an impulse adds the force, a force adds one
+    // physics step of it); nothing moves the body: the game's lamp chain swings only for the eye.
     public class Rigidbody : Component
     {
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public Vector3 velocity { get; set; }
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime;
+        }
     }
 
     public class Joint : Component

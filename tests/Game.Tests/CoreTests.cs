@@ -111,6 +111,13 @@ public class CoreTests : MainSceneTest
         Assert.NotNull(junk);
         Assert.True(junk.IsJunk);
         Assert.Equal(GameStateManager.Get().JunkWidget, junk.WidgetName);
+
+        CanvasGroup smoke = UnityEngine.Object.FindObjectOfType<Smoke>().group;   // the junk puffed smoke, which fades
+        Assert.True(RunUntil(() => smoke.alpha > 0.05f, 2f), "no smoke");
+        Player.RunFor(1f);
+        float puff = smoke.alpha;
+        Player.RunFor(3f);
+        Assert.InRange(smoke.alpha, 0.001f, puff - 0.01f);
     }
 
     [Fact]

@@ -58,6 +58,48 @@ public class HostTests : System.IDisposable
         Assert.Contains("Continue: Next", output.ToString());
         Assert.Contains("flaps/displayShippables0: 08/05", output.ToString());
         Assert.Equal(1, GameStateManager.Get().saveData.LevelProg);
+        Assert.NotEqual(0, GameStateManager.Get().saveData.Get<int>("ArmsSeen"));   // the won result's arms came out
+    }
+
+    // Week one's last level hangs two lamps above the factory: a click pushes a link of the chain,
+    // and they light once the level's time runs into its last third.
+    [Fact]
+    public void TheLevelsLampsTakeAClickAndLightAsTheTimeRunsOut()
+    {
+        GameStateManager.Get().saveData.SetLevelProgression("A3_Doughnuts");
+        Run("press Calendar", "wait 3", "press Week1Day5", "wait 3", "press Continue", "wait 3", "key SpeedLow", "look", "click 11.5 9.5");
+        Assert.Contains("lamps: (3.5 9.5) dark, (11.5 9.5) dark", output.ToString());
+        Assert.Contains(GameStateManager.Get().lamps[1].GetComponentsInChildren<Rigidbody>(), r => r.velocity != Vector3.zero);
+        for (int i = 0; i < 200 && State == "IGRunning / (none)" && !GameStateManager.Get().lamps[1].IsLit; i++) Run("wait 0.5");
+        Run("look");
+        Assert.Contains("lamps: (3.5 9.5) lit, (11.5 9.5) lit", output.ToString());
+    }
+
+    // The window takes the shop world's place; its tint, its light and the sun go from day to night
+    // with the level's time (the results ease it down to night).
+    [Fact]
+    public void TheWindowAndTheSunFollowTheLevelsTime()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
+        LitWindow window = Object.FindObjectOfType<LitWindow>();
+        Vector3 noon = window.sun.GetSunPos();
+        Assert.Equal(new Vector3(window.groceryBounds.pos.x, window.groceryBounds.pos.y, 0f), window.transform.position);
+        Assert.Equal(window.daylightColor, window.tintables.color);
+        for (int i = 0; i < 200 && State != "IGResults / (none)"; i++) Run("wait 0.5");
+        Run("wait 3");
+        Assert.Equal(window.nightColor, window.tintables.color);
+        Assert.Equal(0f, window.lightMesh.GetComponent<MeshRenderer>().material.GetFloat("_Alpha"));
+        Assert.True(window.sun.GetSunPos().y < noon.y - 5f);
+    }
+
+    [Fact]
+    public void TheCalendarShowsTodaysDateAndTheSettingsTheVersionNumbers()
+    {
+        Run("press Calendar", "wait 3", "look");
+        System.DateTime now = System.DateTime.Now;
+        Assert.Contains(string.Format("  Year: {0:D2}\n  Month: {1:D2}\n  Day: {2:D2}", now.Year % 100, now.Month, now.Day), output.ToString().Replace("\r", ""));
+        Run("key Back", "wait 3", "press Settings", "wait 1", "look");
+        Assert.Contains("  Version: " + Application.version + "\n  SaveData: 2", output.ToString().Replace("\r", ""));
     }
 
     // Each page waits for a click once its item has come in; after the last one the gallery is back.
