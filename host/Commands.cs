@@ -1,4 +1,4 @@
-// The player's commands, one a line, run between frames: wait, click, press, key, drag, look, quit.
+// The player's commands, one a line, run between frames: wait, click, press, hold, key, drag, look, quit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,11 +23,12 @@ namespace GameHost
                     case "wait": Player.RunFor(Number(w[1])); break;
                     case "click": Click(new Vector3(Number(w[1]), Number(w[2]), 0f)); break;
                     case "press": Press(w[1], output); break;
+                    case "hold": Hold(w[1], Number(w[2]), output); break;
                     case "key": Key(w[1]); break;
                     case "drag": Drag(Number(w[1]), Number(w[2]), output); break;
                     case "look": Look(output); break;
                     case "quit": return false;
-                    default: output.WriteLine("unknown command: " + w[0] + " (wait, click, press, key, drag, look, quit)"); break;
+                    default: output.WriteLine("unknown command: " + w[0] + " (wait, click, press, hold, key, drag, look, quit)"); break;
                 }
             }
             catch (IndexOutOfRangeException) { output.WriteLine("missing argument: " + line); }
@@ -55,6 +56,18 @@ namespace GameHost
             if (button == null) output.WriteLine("no active button " + name + "; buttons: " + ButtonNames());
             else if (!button.interactable) output.WriteLine(name + " is not interactable");
             else button.onClick.Invoke();
+        }
+
+        // The pointer pressed on the named object, held for that long while the game runs, then lifted
+        // (its pointer handlers see both; one no longer on screen gets no release).
+        static void Hold(string name, float seconds, TextWriter output)
+        {
+            GameObject target = Active<MonoBehaviour>().FirstOrDefault(b => b is IPointerDownHandler && b.name == name && Reachable(b))?.gameObject;
+            if (target == null) { output.WriteLine("nothing to hold named " + name); return; }
+            var e = new PointerEventData(EventSystem.current) { pointerEnter = target };
+            foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
+            Player.RunFor(seconds);
+            foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) if (((Behaviour)h).isActiveAndEnabled) h.OnPointerUp(e);
         }
 
         // A key (KeyCode name, e.g. F1) or a named input button (Back, SpeedLow...) held for one frame.
@@ -86,8 +99,9 @@ namespace GameHost
             Player.Frame();
         }
 
-        // The active state, the overlays, the buttons and the text of every active Text; in a level also
-        // the counters and the board: the junctions a click toggles and the widgets, at world points.
+        // The active state, the overlays, the buttons, the text of every Text shown (not see-through, not
+        // out of view) and the achievements; in a level also the counters and the board: the junctions a
+        // click toggles and the widgets, at world points.
         public static void Look(TextWriter output)
         {
             GameStates.GameStateManager gsm = GameStates.GameStateManager.Get(true);
@@ -95,7 +109,9 @@ namespace GameHost
             output.WriteLine("state: " + Scenes.StateName() + "   overlays: " + Scenes.OverlayNames() + (inLevel ? string.Format(CultureInfo.InvariantCulture, "   time left: {0:0.0}s", gsm.TimeRemaining) : ""));
             output.WriteLine("buttons: " + ButtonNames());
             foreach (Text t in Active<Text>())
-                if (!string.IsNullOrEmpty(t.text) && t.text != t.name) output.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " "));
+                if (!string.IsNullOrEmpty(t.text) && t.text != t.name && t.color.a > 0f && InView(t) && t.GetComponentInParent<AchievementEntry>() == null) output.WriteLine("  " + t.name + ": " + t.text.Replace("\n", " "));
+            AchievementEntry[] achievements = Active<AchievementEntry>();   // each as its entry shows it: covered, crossed off, or its count
+            if (achievements.Length > 0) output.WriteLine("  achievements: " + string.Join(", ", achievements.Select(a => a.targetAchievement + (a.hider.activeSelf ? " hidden" : a.crossImage.enabled ? " done" : a.progressGroup.alpha > 0f ? " " + a.numerator.text + "/" + a.denominator.text : ""))));
             foreach (SplitFlapDisplay board in Active<SplitFlapDisplay>())   // the split-flap counters read as text
             {
                 string shown = new string(board.GetComponentsInChildren<SplitFlapDigit>().Select(d => d.Character).ToArray());
@@ -113,13 +129,18 @@ namespace GameHost
             return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", Mathf.Floor(p.x) + 0.5f, Mathf.Ceil(p.y) - 0.5f);
         }
 
-        // Buttons the player can reach: active, on a screen not left (IGRunning stays on) and, while an
-        // overlay is up, on an overlay (it covers the screen below).
-        static Button[] Buttons()
+        // Buttons the player can reach: active, in view, on a screen not left (IGRunning stays on) and,
+        // while an overlay is up, on an overlay (it covers the screen below).
+        static Button[] Buttons() { return Active<Button>().Where(Reachable).ToArray(); }
+
+        static bool Reachable(Component c)
         {
             bool covered = GameStates.GameStateManager.Get(true)?.HasOverlay() == true;
-            return Active<Button>().Where(b => b.GetComponentInParent<GameStates.GameState>() is var s && (s == null || s.CurrentStatus != GameStates.GameState.Status.FINISHED && (!covered || s.IsOverlayState()))).ToArray();
+            return InView(c) && c.GetComponentInParent<GameStates.GameState>() is var s && (s == null || s.CurrentStatus != GameStates.GameState.Status.FINISHED && (!covered || s.IsOverlayState()));
         }
+
+        // Out of view: on a slider still at (or back at) its hidden start.
+        static bool InView(Component c) { return !(c.GetComponentInParent<TransformSlider>() is TransformSlider s && s.NormalizedStatePos() == 0f); }
 
         static string ButtonNames() { return string.Join(" ", Buttons().Select(b => b.interactable ? b.name : "(" + b.name + ")").Distinct()); }
 

@@ -153,6 +153,8 @@ public class FlowTests : IDisposable
         Run("press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
         Ship(gsm, gsm.GetShippable(0).quota);
         gsm.ForceGameEnd();
+        Run("wait 3", "press Continue", "wait 1");     // not there while the crates are counted
+        Assert.Equal("IGResults / (none)", State);
         Run("wait 20", "press Continue", "wait 3");
         Assert.Equal("IGBegin / OLInstruction", State);
         Assert.Equal("A1_Cereal", gsm.LevelID);

@@ -38,6 +38,7 @@ public class HostTests : System.IDisposable
         Run("press Week1Day1", "wait 3");
         Assert.Equal("IGBegin / OLInstruction", State);
         Assert.Equal("A0_Tomato", GameStateManager.Get().LevelID);
+        Assert.Equal("logo_hf", Object.FindObjectOfType<OLInstruction>().corpLogo.sprite.name);   // the briefing's company
     }
 
     // Red tomatoes go on to the ship terminal, the rest down to the trash: the player clicks the
@@ -76,6 +77,40 @@ public class HostTests : System.IDisposable
         Assert.Equal("FECutsceneSelect / (none)", State);
     }
 
+    // A page waiting for its click shows the tip after a while; the skip button must be held 1.5 s.
+    [Fact]
+    public void ACutsceneTipsToClickAndEndsWhenItsSkipButtonIsHeldLongEnough()
+    {
+        GameStateManager.Get().saveData.UnlockCutscene(GameStateManager.UnlockedCutscenesEnum.Intro);
+        Run("press Cutscenes", "wait 2", "press Intro", "wait 12", "look");
+        Assert.Contains("ClickContinueTip: Click to continue", output.ToString());
+        Run("hold Skip 1", "wait 1");
+        Assert.Equal("FECutscene / (none)", State);
+        Run("hold Skip 1.5", "wait 1");
+        Assert.Equal("FECutsceneSelect / (none)", State);
+    }
+
+    // The gallery's bouncing logo hits a corner, and the settings' achievements show it done.
+    [Fact]
+    public void TheGalleryLogoHitsACornerAndTheSettingsShowTheAchievements()
+    {
+        SocialManager.AchievementInfo corner = GameStateManager.Get().social.GetAchievement(SocialManager.AchievementEnum.DVDCorner);
+        Run("press Cutscenes");
+        for (int i = 0; i < 30 && !corner.IsUnlocked(); i++) Run("wait 1");
+        Run("press MainMenu", "wait 2", "press Settings", "wait 1", "look");
+        Assert.Contains("DVDCorner done, EmployeeOfTheMonth 0/20, Persistent, YaBlewIt hidden,", output.ToString());
+    }
+
+    // Holding the side panel's speed-up button raises the belts' rhythm five times as fast.
+    [Fact]
+    public void HoldingTheSpeedUpButtonQuickensTheRhythm()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1", "key SpeedLow", "wait 2");
+        Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
+        Run("hold SpeedUp 25");                        // unheld, a band takes a hundred beats
+        Assert.NotEqual(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
+    }
+
     [Fact]
     public void PauseSettingsCreditsAndInstructionsOpenAndClose()
     {
@@ -85,6 +120,12 @@ public class HostTests : System.IDisposable
         Assert.Equal("FEHub / (none)", State);
         Run("press Settings", "wait 1", "press Credits", "wait 4");
         Assert.Equal("FECredits / (none)", State);
+        TextWriter was = System.Console.Out, console = new StringWriter();
+        System.Console.SetOut(console);
+        Run("press Link", "press Continue", "wait 1", "press Continue", "wait 1");
+        System.Console.SetOut(was);
+        Assert.Contains("[OpenURL] http", console.ToString());
+        Assert.Equal("FECredits / (none)", State);     // one page a swipe; the last goes back
         Run("press Continue", "wait 4");
         Assert.Equal("FEHub / (none)", State);
 
