@@ -106,11 +106,12 @@ namespace GameHost
             output.WriteLine("  widgets: " + string.Join(", ", Active<Widget>().Select(w => w.WidgetName + " " + At(w))));
         }
 
-        // The world point at the middle of the cell an entity stands on (what `click` takes).
+        // The world point at the middle of an entity, which covers a cell from its top left corner (what
+        // `click` takes): a tile's cell, or where a widget on its way is now.
         static string At(Component c)
         {
             Vector3 p = c.transform.position;
-            return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", Mathf.Floor(p.x) + 0.5f, Mathf.Ceil(p.y) - 0.5f);
+            return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", p.x + 0.5f, p.y - 0.5f);
         }
 
         // Buttons the player can reach: active, on a screen not left (IGRunning stays on) and, while an

@@ -9,30 +9,22 @@ namespace GameHost
 {
     public static class Program
     {
-        const string Usage = "usage: dotnet run --project host -- [--data <folder>] [--debug] [--seed <n>] [--wav <file>]";
+        const string Usage = "usage: dotnet run --project host -- [--data <folder>] [--debug] [--seed <n>] [--wav <file>] [--start <state>] [--force-oobe] [--trailer] [--toss]";
 
         public static int Main(string[] args)
         {
-            string data = Path.Combine(AppContext.BaseDirectory, "data"), wav = null;
+            Options options;
             try
             {
-                for (int i = 0; i < args.Length; i++)
-                    switch (args[i])
-                    {
-                        case "--data": data = args[++i]; break;
-                        case "--debug": Debug.isDebugBuild = true; break;
-                        case "--seed": UnityEngine.Random.InitState(int.Parse(args[++i])); break;
-                        case "--wav": wav = args[++i]; break;
-                        default: throw new FormatException(args[i]);
-                    }
+                options = new Options(args);
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
-            Start(data);
-            using (var music = wav == null ? null : new WavWriter(wav))
+            Start(options);
+            using (var music = options.Wav == null ? null : new WavWriter(options.Wav))
             {
                 string line;
                 while (!Application.QuitRequested && (line = Console.ReadLine()) != null && Commands.Run(line, Console.Out)) { }
@@ -40,12 +32,18 @@ namespace GameHost
             return 0;
         }
 
-        // Points the engine at the game's data and loads the first scene (the splash).
-        public static void Start(string dataFolder)
+        // A test starts the game as the command line does: a save folder, then the same options.
+        public static void Start(string dataFolder, params string[] options)
         {
-            Application.persistentDataPath = dataFolder;
+            Start(new Options(options) { Data = dataFolder });
+        }
+
+        // Points the engine at the game's data and loads the first scene (the splash).
+        public static void Start(Options options)
+        {
+            Application.persistentDataPath = options.Data;
             Player.ResourcesFolder = FindResources();
-            Scenes.Register();
+            Scenes.Register(options);
             SceneManager.LoadScene(Scenes.First);
         }
 
@@ -57,6 +55,33 @@ namespace GameHost
                     if (Directory.Exists(Path.Combine(dir.FullName, "Resources", "Levels")))
                         return Path.Combine(dir.FullName, "Resources");
             throw new DirectoryNotFoundException("Resources/ not found above the program or the working folder");
+        }
+    }
+
+    // The command line's options. The engine's settings are set as they are read; the rest are the
+    // values the engine's scene gave the GameStateManager in its inspector, given when "Main" is built.
+    public sealed class Options
+    {
+        public string Data = Path.Combine(AppContext.BaseDirectory, "data"), Wav;
+        public string StartingState = "FEHub";
+        public bool ForceOOBE, IsTrailerMode, KillWidgetsOnClicks;
+
+        public Options(params string[] args)
+        {
+            Debug.isDebugBuild = false;
+            for (int i = 0; i < args.Length; i++)
+                switch (args[i])
+                {
+                    case "--data": Data = args[++i]; break;
+                    case "--debug": Debug.isDebugBuild = true; break;
+                    case "--seed": UnityEngine.Random.InitState(int.Parse(args[++i])); break;
+                    case "--wav": Wav = args[++i]; break;
+                    case "--start": StartingState = args[++i]; break;
+                    case "--force-oobe": ForceOOBE = true; break;
+                    case "--trailer": IsTrailerMode = true; break;
+                    case "--toss": KillWidgetsOnClicks = true; break;
+                    default: throw new FormatException(args[i]);
+                }
         }
     }
 

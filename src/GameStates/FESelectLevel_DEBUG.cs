@@ -25,6 +25,7 @@ namespace GameStates
 					string path = line.Trim();
 					LevelSelectEntry entry = Instantiate( entryPrefab, listRoot );
 					entry.AssignLevelPath( path, LevelSelectEntry.GetPrettyNameFromPath( path ) );
+					entry.name = entry.levelName;
 					entry.OnDeselect = DeselectAll;
 					entry.gameObject.SetActive( childrenEnabled );
 					entries.Add( entry );

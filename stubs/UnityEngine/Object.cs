@@ -116,8 +116,8 @@ namespace UnityEngine
         }
 
         // Engine types keep all their fields; game types keep what the engine would serialize: public or
-        // [SerializeField] fields, not [NonSerialized] or readonly. References into the copied tree are
-        // pointed at the copies; lists, arrays and [Serializable] classes are copied, not shared.
+        // [SerializeField] fields, not [NonSerialized] or readonly. References (and listeners) into the copied
+        // tree are pointed at the copies; lists, arrays and [Serializable] classes are copied, not shared.
         static readonly object Skip = new object();
 
         static readonly Dictionary<Type, FieldInfo[]> copiedFields = new Dictionary<Type, FieldInfo[]>();
@@ -155,7 +155,8 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
             Type vt = v.GetType();
             if (vt.IsValueType || v is string) return v;
-            if (v is Delegate) return engine ? v : Skip;
+            if (v is Delegate d)   // a listener on the copied tree calls the copy, as a prefab's persistent listener does
+                return !engine ? Skip : d.Target != null && map.TryGetValue(d.Target, out object to) ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : v;
             if (map.TryGetValue(v, out object done)) return done;
             if (v is Array arr)
             {

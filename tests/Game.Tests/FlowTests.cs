@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using GameHost;
 using GameStates;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // The game's flow: the state machine and its overlays, the save file, a level's progression and
@@ -23,55 +21,31 @@ public class FlowTests : IDisposable
 
     public void Dispose() { Player.Reset(); }
 
-    static T Child<T>(Transform parent, params Type[] more) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, new[] { typeof(RectTransform) }.Concat(more).Concat(new[] { typeof(T) }).ToArray());
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
+    // The debug title menu (--start), its settings overlay, and a change to the credits asked for meanwhile.
     [Fact]
     public void AStateChangeWaitsForTheOutroAndForTheOverlayToLeave()
     {
-        GameStateManager gsm = new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        gsm.StartingState = "FEMain_DEBUG";
-        FEMain_DEBUG title = Child<FEMain_DEBUG>(gsm.transform, typeof(Image));
-        FECredits credits = Child<FECredits>(gsm.transform);
-        credits.clipboard = Child<ClipboardStack>(credits.transform);
-        credits.continueBtn = Child<TransformSlider>(credits.transform);
-        OLSettings settings = Child<OLSettings>(gsm.transform);
-        PauseScreen screen = Child<PauseScreen>(settings.transform);
-        Set(screen, "panel", Child<CanvasGroup>(screen.transform));
-        Set(settings, "screen", screen);
-
-        Player.RunFor(1.5f);
-        Assert.Equal(GameState.Status.RUNNING, title.CurrentStatus);
-        title.OnSettingsPressed();
-        Assert.Equal("OLSettings".GetHashCode(), gsm.PeekOverlay());
+        Program.Start(Application.persistentDataPath, "--start", "FEMain_DEBUG");
+        Run("wait 8", "press Settings");
+        GameStateManager gsm = GameStateManager.Get();
+        FEMain_DEBUG title = gsm.GetComponentInChildren<FEMain_DEBUG>();
+        FECredits credits = gsm.GetComponentInChildren<FECredits>(true);
+        Assert.Equal("FEMain_DEBUG / OLSettings", State);
         gsm.GotoState("FECredits", "FEMain_DEBUG");
         Assert.Equal("FECredits".GetHashCode(), gsm.GetPendingStateHash());
-        Player.RunFor(1.5f);
+        Run("wait 1.5");
         Assert.Equal(GameState.Status.FINISHED, title.CurrentStatus);
         Assert.False(credits.gameObject.activeSelf);   // the settings are still up
 
-        settings.OnExitMenuClicked();
+        Run("press Close");
         Assert.Equal(1, gsm.GetOverlayCount());        // until its fade is over
-        Player.RunFor(0.5f);
-        Assert.False(gsm.HasOverlay());
-        Assert.False(settings.gameObject.activeSelf);
+        Run("wait 0.5");
+        Assert.Equal("FECredits / (none)", State);
         Assert.False(title.gameObject.activeSelf);
-        Assert.True(credits.gameObject.activeSelf);
 
-        Player.RunFor(2.5f);
-        credits.clipboard.Swipe();                     // the last page goes back to the caller
-        Player.RunFor(4f);
+        Run("wait 2.5", "press Continue", "wait 4");   // the last page goes back to the caller
+        Assert.Equal("FEMain_DEBUG / (none)", State);
         Assert.Equal(GameState.Status.RUNNING, title.CurrentStatus);
-        Assert.False(credits.gameObject.activeSelf);
     }
 
     // The save format before arms were kept, as an older game wrote it.
