@@ -133,13 +133,15 @@ namespace GameHost
             if (lamps.Length > 0) output.WriteLine("  lamps: " + string.Join(", ", lamps.Select(l => At(l) + (l.IsLit ? " lit" : " dark"))));
         }
 
-        // The world point at the middle of an entity, which covers a cell from its top left corner (what
-        // `click` takes): a tile's cell, or where a widget on its way is now.
+        // The world point at the middle of the cell an entity stands on (what `click` takes); a widget,
+        // which covers a cell from its top left corner, at its middle where it is now on its way.
         static string At(Component c)
         {
             Vector3 p = c.transform.position;
-            return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", p.x + 0.5f, p.y - 0.5f);
+            return c is Widget ? Point(p.x + 0.5f, p.y - 0.5f) : Point(Mathf.Floor(p.x) + 0.5f, Mathf.Ceil(p.y) - 0.5f);
         }
+
+        static string Point(float x, float y) { return string.Format(CultureInfo.InvariantCulture, "({0:0.#} {1:0.#})", x, y); }
 
         // Buttons the player can reach: active, in view, on a screen not left (IGRunning stays on) and,
         // while an overlay is up, on an overlay (it covers the screen below).

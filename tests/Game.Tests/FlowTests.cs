@@ -43,7 +43,13 @@ public class FlowTests : IDisposable
         Assert.Equal("FECredits / (none)", State);
         Assert.False(title.gameObject.activeSelf);
 
-        Run("wait 2.5", "press Continue", "wait 4");   // the last page goes back to the caller
+        TextWriter was = System.Console.Out, console = new StringWriter();
+        System.Console.SetOut(console);
+        Run("wait 2.5", "press Link", "press Continue", "wait 1", "press Continue", "wait 1");
+        System.Console.SetOut(was);
+        Assert.Contains("[OpenURL] http", console.ToString());
+        Assert.Equal("FECredits / (none)", State);     // one page a swipe
+        Run("press Continue", "wait 4");               // the last page goes back to the caller
         Assert.Equal("FEMain_DEBUG / (none)", State);
         Assert.Equal(GameState.Status.RUNNING, title.CurrentStatus);
     }

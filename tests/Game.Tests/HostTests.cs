@@ -145,23 +145,6 @@ public class HostTests : System.IDisposable
         Assert.NotEqual(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
     }
 
-    // The credits turn one blank page a swipe and go back after the last; the link opens the studio's page.
-    [Fact]
-    public void TheCreditsTurnAPageASwipeAndLinkToTheStudio()
-    {
-        Run("press Settings", "wait 1", "press Credits", "wait 4");
-        Assert.Equal("FECredits / (none)", State);
-        TextWriter was = System.Console.Out, console = new StringWriter();
-        System.Console.SetOut(console);
-        Run("press Link", "press Continue", "wait 1", "press Continue", "wait 1");
-        System.Console.SetOut(was);
-        Assert.Contains("[OpenURL] http", console.ToString());
-        Assert.Equal("FECredits / (none)", State);
-        Run("press Continue", "wait 4");
-        Assert.Equal("FEHub / (none)", State);
-    }
-
-    // The pause screen's briefing comes and goes over it; Restart briefs the level anew, Quit goes to the hub.
     [Fact]
     public void ThePauseScreenShowsTheBriefingRestartsTheLevelAndQuits()
     {
