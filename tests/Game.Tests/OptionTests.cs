@@ -42,6 +42,33 @@ public class OptionTests : IDisposable
         }
     }
 
+    // The command line as the README gives it: the same seed plays the same session again, and the
+    // session's music is written as a WAV file.
+    [Fact]
+    public void TheCommandLineRepeatsASeededSessionAndWritesItsMusic()
+    {
+        string wav = Path.Combine(saves, "music.wav");
+        string Session()
+        {
+            TextReader wasIn = Console.In;
+            TextWriter wasOut = Console.Out, console = new StringWriter();
+            Console.SetIn(new StringReader("wait 8\npress Calendar\nwait 3\npress Week1Day1\nwait 3\npress Continue\nwait 3\nkey SpeedMed\nwait 10\nlook\nquit\n"));
+            Console.SetOut(console);
+            Player.Reset();
+            Assert.Equal(0, Program.Main(new[] { "--data", saves, "--seed", "1", "--wav", wav }));
+            Console.SetIn(wasIn);
+            Console.SetOut(wasOut);
+            return string.Join("\n", console.ToString().Split('\n').Where(l => !l.StartsWith("[")));
+        }
+
+        string first = Session();
+        Assert.Contains("widgets: A0_", first);
+        Assert.Equal(first, Session());
+        byte[] music = File.ReadAllBytes(wav);
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(music, 0, 4));
+        Assert.Contains(music.Skip(44), b => b != 0);
+    }
+
     // The first start goes through the intro cutscene, which it unlocks, to week one's first level.
     [Fact]
     public void TheDebugMenuStartsWeekOneThroughTheIntro()
