@@ -12,30 +12,10 @@ public class CoreTests : MainSceneTest
 {
     public CoreTests() : base(7) { }
 
-    static bool RunUntil(Func<bool> done, float seconds = 20f)
-    {
-        for (float t = 0f; t < seconds; t += Player.FrameStep)
-        {
-            if (done()) return true;
-            Player.Frame();
-        }
-        return done();
-    }
-
-    // Starts a level as the calendar would: briefing swiped away, then a speed picked.
+    // Starts a level as the calendar would, then has the belts moving at Minim.
     static void PlayTestLevel(string level = "Levels/TestLevel")
     {
-        GameStateManager gsm = GameStateManager.Get();
-        gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { level }, GameStateManager.UnlockedCutscenesEnum.None);
-        Assert.True(RunUntil(() => gsm.HasOverlay()), "the briefing never came up");
-        Assert.True(RunUntil(() =>
-        {
-            GameHost.Commands.Run("drag -2000 0", TextWriter.Null);
-            return !gsm.HasOverlay();
-        }), "the briefing would not go away");
-        Assert.True(RunUntil(GameStateManager.IsInPreGame), "no speed choice");
-        GameHost.Commands.Run("key SpeedLow", TextWriter.Null);
-        Assert.True(RunUntil(GameStateManager.IsInGameRunning), "the level never ran");
+        StartLevel(level, "SpeedLow");
         GameHost.Commands.Run("key SpeedLow", TextWriter.Null);
         Assert.True(RunUntil(() => GameStateManager.GetTicker().GlobalRhythm == Metronome.Rhythm.Minim), "the belts never got going");
     }

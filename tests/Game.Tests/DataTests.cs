@@ -11,12 +11,6 @@ using Xunit;
 // merge graph.
 public class DataTests : MainSceneTest
 {
-    static bool RunUntil(Func<bool> done, float seconds)
-    {
-        for (float t = 0f; t < seconds && !done(); t += Player.FrameStep) Player.Frame();
-        return done();
-    }
-
     [Fact]
     public void EveryLevelIsBriefedBuiltAndSpawnsOnlyWidgetsOfItsMergeGraph()
     {
@@ -32,11 +26,7 @@ public class DataTests : MainSceneTest
             Assert.False(string.IsNullOrEmpty(desc.CoverPage.Shippable0), path);
             Assert.False(string.IsNullOrEmpty(desc.FlavorText.Text), path);
 
-            gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { path }, GameStateManager.UnlockedCutscenesEnum.None);
-            Assert.True(RunUntil(() => gsm.HasOverlay(), 10f), path + ": no briefing");
-            Assert.True(RunUntil(() => { GameHost.Commands.Run("drag -2000 0", TextWriter.Null); return !gsm.HasOverlay(); }, 20f), path);
-            GameHost.Commands.Run("key SpeedHigh", TextWriter.Null);
-            Assert.True(RunUntil(GameStateManager.IsInGameRunning, 10f), path + " never ran");
+            StartLevel(path, "SpeedHigh");
 
             LevelDefinition level = OgmoLoader.Get().Level;
             Assert.Equal(level.Logic.Spawn_Logic.Count, builder.spawnEntities.GetComponentsInChildren<Spawnpoint>().Length);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GameStates;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -27,5 +28,27 @@ public abstract class MainSceneTest : IDisposable
     {
         Player.Reset();
         if (Directory.Exists(saves)) Directory.Delete(saves, true);
+    }
+
+    protected static bool RunUntil(Func<bool> done, float seconds = 20f)
+    {
+        for (float t = 0f; t < seconds && !done(); t += Player.FrameStep) Player.Frame();
+        return done();
+    }
+
+    // Starts a level as the calendar would: its briefing swiped away, then a speed picked.
+    protected static void StartLevel(string level, string speedKey)
+    {
+        GameStateManager gsm = GameStateManager.Get();
+        gsm.GotoState("IGBegin", IGBegin.OnIntroAction.AssignPlaylist, new[] { level }, GameStateManager.UnlockedCutscenesEnum.None);
+        Assert.True(RunUntil(() => gsm.HasOverlay()), level + ": the briefing never came up");
+        Assert.True(RunUntil(() =>
+        {
+            GameHost.Commands.Run("drag -2000 0", TextWriter.Null);
+            return !gsm.HasOverlay();
+        }), level + ": the briefing would not go away");
+        Assert.True(RunUntil(GameStateManager.IsInPreGame), level + ": no speed choice");
+        GameHost.Commands.Run("key " + speedKey, TextWriter.Null);
+        Assert.True(RunUntil(GameStateManager.IsInGameRunning), level + " never ran");
     }
 }
