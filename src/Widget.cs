@@ -215,15 +215,8 @@ public class Widget : PooledMonoBehaviour
         }
         else
         {
-            if (GameStates.GameStateManager.Get(false) != null)
-            {
-                GameStates.GameStateManager.Get(false).TriggerOnJunkMade();
-            }
+            // Junk itself reports the junk made and tells Hiro.
             resultOfMerge = Junk();
-            if (GameStates.GameStateManager.Get(false) != null)
-            {
-                GameStates.GameStateManager.Get(false).InformHiroOfJunk(resultOfMerge);
-            }
         }
 
         if ((resultOfMerge != null) && clockBlocked)

@@ -149,4 +149,24 @@ public class CoreTests : MainSceneTest
         Assert.Equal("B4_Bottle", Cell(8, 3).GetWidget().WidgetName);
         Assert.Equal(stored - 1, stock.Count);
     }
+
+    // A widget the processor has no merge rule for with the gate's content turns to junk, made once.
+    [Fact]
+    public void AnUnmergeableWidgetInTheProcessorMakesJunkOnce()
+    {
+        PlayTestLevel();
+        int junkMade = 0;
+        UnityEngine.Events.UnityAction count = () => junkMade++;
+        GameStateManager.RegisterOnJunkMadeCallback(count);
+        try
+        {
+            Widget held = Drop("TEST_YWidget", 8, 3);
+            Drop("TEST_RWidget", 7, 4);
+
+            Assert.True(RunUntil(() => Cell(8, 4).GetWidget() != null && Cell(8, 4).GetWidget().IsJunk, 10f), "no junk");
+            Assert.True(held.MarkedForDeletion);
+            Assert.Equal(1, junkMade);
+        }
+        finally { GameStateManager.UnregisterOnJunkMadeCallback(count); }
+    }
 }
