@@ -133,7 +133,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
             return;
          }
          var max = spriteDefs[ActiveSprite].sprites.Length;
-         int newFrame = Mathf.Clamp(value, 0, max);
+         int newFrame = Mathf.Clamp(value, 0, max - 1);
 
          if(frame == newFrame)
          {
@@ -680,7 +680,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
             }
             if(_cachedTween.AssignPivot)
             {
-               Repivot(_cachedTween.Pivot, _cachedTween.RepivotOverlay, _cachedTween.RepivotUnderlay);
+               Repivot(_cachedTween.Pivot, _cachedTween.RepivotUnderlay, _cachedTween.RepivotOverlay);
             }
             Vector3 outPosition, outScale;
             Quaternion outRotation;
@@ -793,7 +793,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
 
    public void AnimOccasionBeat(Metronome ticker)
    {
-      if(spriteDefs[ActiveSprite] != null)
+      if(ActiveSprite >= 0 && spriteDefs[ActiveSprite] != null)
       {
          if(spriteDefs[ActiveSprite].flipBookAnim == AnimDefinition.FlipBookAnimStyle.OnBeatRandom)
          {
@@ -801,7 +801,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
          }
          else if(spriteDefs[ActiveSprite].flipBookAnim == AnimDefinition.FlipBookAnimStyle.OnBeatConsecutive)
          {
-            ++Frame;
+            Frame = (Frame + 1) % spriteDefs[ActiveSprite].sprites.Length;
          }
 
          var overlay = GetOverlayDef();
@@ -842,7 +842,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
       {
          CurrentOccasion = TweenDefinition.OccasionEnum.Idle;
       }
-      else
+      else if(ActiveSprite >= 0)
       {
          // Beat-timed tweens last exactly one beat, and the next beat returns the tile to Idle.
          foreach(var tween in spriteDefs[ActiveSprite].Tweens)
@@ -886,6 +886,8 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
          {
             current = dest;
             dest = andThen[vargsIter];
+            from = current;
+            to = dest;
             timer = 0;
          }
       }
@@ -1001,10 +1003,10 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
       try
       {
          SpriteRend.sprite = spriteDefs[ActiveSprite].sprites[Frame];
-         // The main sprite's sorting order is SortIndex times the underlay count, so neighbouring
-         // tiles get separate bands. For example, SortIndex 2 with 3 underlay layers gives order
-         // 6.
-         SpriteRend.sortingOrder = SortIndex * (UnderlayFrameCount);
+         // The main sprite's sorting order is SortIndex plus the underlay count, so it sorts above
+         // the underlays and below the overlays. For example, SortIndex 2 with 3 underlay layers
+         // gives order 5.
+         SpriteRend.sortingOrder = SortIndex + (UnderlayFrameCount);
 
          var curDef = spriteDefs[ActiveSprite];
          for(int i = 0; i < UnderlayLayerCount; ++i)
