@@ -337,9 +337,11 @@ public class SpeechRenderable : MonoBehaviour
 			}
 		}
 
-		// With no valid text, displayTimer keeps its old value.
+		// With no valid text, the text phase is cancelled, as for a validator bubble.
 		if ( textToBeShown )
 			displayTimer = displayMaxTime;
+		else
+			displayTimer = -1.0f;
 
 		speechIconSprite.SpriteRend.enabled = true;
 	}
