@@ -47,13 +47,13 @@ public class GateStorage : Junction, IWidgetWatcher
     }
 
     /// <summary>
-    /// South shows frame 1 and every other direction frame 0, and IsEnabled is set to match.
+    /// Idle (storing) shows frame 1 and Empty frame 0, and IsEnabled is set to match.
     /// </summary>
     public void OnToggle(LogicCell.DirectionEnum currDir)
     {
         switch (currDir)
         {
-            case LogicCell.DirectionEnum.South:
+            case LogicCell.DirectionEnum.Idle:
                 cell.BroadcastRenderableMessage("SetAllFramesMessage", 1);
                 IsEnabled = true;
                 break;
@@ -158,8 +158,8 @@ public class GateStorage : Junction, IWidgetWatcher
                 source.volume = GameStateManager.GetGlobalSfxVolume();
                 source.Play();
             }
-            // North shows frame 1 and any other new direction frame 0.
-            cell.BroadcastRenderableMessage("SetFrameMessage", (oldDir == LogicCell.DirectionEnum.North) ? 1 : 0);
+            // Idle (storing) shows frame 1 and Empty frame 0.
+            cell.BroadcastRenderableMessage("SetFrameMessage", (oldDir == LogicCell.DirectionEnum.Idle) ? 1 : 0);
         }
     }
 
