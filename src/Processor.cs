@@ -708,8 +708,8 @@ public class Processor : BaseLogic, IWidgetWatcher {
 
         Vector3[] newVertices = new Vector3[4];
         newVertices[0] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.25f, 1.0f - Mathf.Clamp01(t)));
-        newVertices[2] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.75f, 1.0f - Mathf.Clamp01(t)));
-        newVertices[1] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.75f, 0.0f - Mathf.Clamp01(t)));
+        newVertices[1] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.75f, 1.0f - Mathf.Clamp01(t)));
+        newVertices[2] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.75f, 0.0f - Mathf.Clamp01(t)));
         newVertices[3] = transform.localToWorldMatrix.MultiplyPoint(new Vector3(0.25f, 0.0f - Mathf.Clamp01(t)));
 
         // Draws the four edges, joining the last vertex back to vertex 0.

@@ -260,7 +260,7 @@ public class Terminal : BaseLogic, IWidgetWatcher
                     Screenshake.ShakeMain(Screenshake.ShakeDir.RAND, 0.25f, 0.01f);
                 }
             }
-            else if (speechBubble)
+            else if (speechBubble && IsFull())
             {
                 speechBubble.ShowBubble("FULL!");
             }
