@@ -123,6 +123,7 @@ public class SidePanel : MonoBehaviour
         OnCounterChanged(speed);
         switch (GetQuantValue(speed))
         {
+            case 4:
             case 3:
                 GameStateManager.Get().replays.RecordEvent(Replay.GameEvent.SetSemiQuaver);
                 break;
@@ -226,9 +227,11 @@ public class SidePanel : MonoBehaviour
     {
         int alt = GetQuantValue(input);
         Metronome.Rhythm targetRhythm = Metronome.Rhythm.Halt;
-        // Band 4 and above fall through to Halt, so only bands 1 to 3 set a moving rhythm.
+        // Band 4, reached only at exactly max, is full speed like band 3; bands above it fall
+        // through to Halt.
         switch (alt)
         {
+            case 4:
             case 3:
                 targetRhythm = Metronome.Rhythm.Semiquaver;
                 break;
@@ -271,7 +274,7 @@ public class SidePanel : MonoBehaviour
         }
         if (GameStateManager.IsInPreGame() && PregameFlashDuration > 0)
         {
-            for (int i = 0; i < buttonsForTinting.Length; ++i)
+            for (int i = 0; i < Mathf.Min(buttonsForTinting.Length, buttonsForClicking.Length); ++i)
             {
                 if (buttonsForClicking[i].sprite == idleSprite[i])
                 {
@@ -343,22 +346,22 @@ public class SidePanel : MonoBehaviour
         {
             if ((GameStateManager.IsInGameRunning() || (GameStateManager.IsInPreGame())) && !GameStateManager.Get().HasOverlay())
             {
+                // The three keys set the counter to the start of bands 1, 2 and 3 (Minim, Quaver
+                // and Semiquaver), one band step apart as OnJunk counts them.
+                int idiomaticStep = buttonsForTinting.Length > 0 ? Mathf.RoundToInt(maxSidePanel / buttonsForTinting.Length) : 0;
                 if (Input.GetButtonDown("SpeedLow"))
                 {
-                    // The three keys set counters of 100, 200 and 300, well beyond the default max
-                    // of 100, so their bands depend on the button count rather than on
-                    // maxSidePanel.
-                    AssignSpeed(100);
+                    AssignSpeed(idiomaticStep);
                     GameStateManager.Get().SignalPregameOver(0.5f);
                 }
                 else if (Input.GetButtonDown("SpeedMed"))
                 {
-                    AssignSpeed(200);
+                    AssignSpeed(idiomaticStep * 2);
                     GameStateManager.Get().SignalPregameOver(0.75f);
                 }
                 else if (Input.GetButtonDown("SpeedHigh"))
                 {
-                    AssignSpeed(300);
+                    AssignSpeed(idiomaticStep * 3);
                     GameStateManager.Get().SignalPregameOver(1f);
                 }
             }
