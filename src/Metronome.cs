@@ -157,9 +157,10 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
     /// <summary>
     /// Handles to the latest register and unregister coroutines, so that each new call can stop the
     /// previous one. Tick sets the matching flag above while it flushes a pending list, and the
-    /// coroutines wait while that flag is set.
+    /// coroutines wait while that flag is set. tickThread is the running Tick, which Play stops
+    /// before it starts another.
     /// </summary>
-    Coroutine registerThread = null, unregisterThread = null;
+    Coroutine registerThread = null, unregisterThread = null, tickThread = null;
     public bool playOnStart = false;
 
     //Overlapping variables
@@ -575,7 +576,8 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
             Reset();
         }
         /// <summary>
-        /// Setting useGlobalTempo to false first keeps initTempo through the inner Reset.
+        /// Setting useGlobalTempo to false first keeps initTempo through the inner Reset, and again
+        /// after it keeps the beat on initTempo rather than the global rhythm.
         /// </summary>
         public void Reset(string name, Rhythm initTempo, Rhythm initMinTempo = Rhythm.Halt)
         {
@@ -583,6 +585,7 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
             minTempo = initMinTempo;
             useGlobalTempo = false;
             Reset(name);
+            useGlobalTempo = false;
         }
         
         /// <summary>
@@ -892,7 +895,11 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
         Reset();
 
         UpdateRhythm();
-        StartCoroutine(Tick());
+        if (tickThread != null)
+        {
+            StopCoroutine(tickThread);
+        }
+        tickThread = StartCoroutine(Tick());
     }
     /// <summary>
     /// StopAllCoroutines ends Tick and any waiting register or unregister coroutine, and their
