@@ -45,9 +45,14 @@ public class SpeedToggle : MonoBehaviour
 
     public void OnGameStateChanged()
     {
-        // The beat is created lazily because OnEnable can run before Start.
+        // The beat is created lazily because OnEnable can run before Start, which is also why the
+        // toggle may still need fetching here.
         if (beatKeeper == null)
         {
+            if (myToggle == null)
+            {
+                myToggle = GetComponent<Toggle>();
+            }
             Metronome.Rhythm rhy = Metronome.Rhythm.Halt;
             // Toggle indices 1 to 4 map slowest to fastest; any other index gives Halt.
             switch (speedToggleIdx)
