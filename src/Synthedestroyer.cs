@@ -478,14 +478,16 @@ public class Synthedestroyer : MonoBehaviour
     }
 
     /// <summary>
-    /// Begins paused, so no audio renders until PlaySong clears it.
+    /// Begins paused, so no audio renders until PlaySong clears it. songStopped keeps it paused when
+    /// the app resumes with no song playing.
     /// </summary>
-    bool paused = true;
+    volatile bool paused = true;
     volatile bool audioThreadWorking = false;
+    bool songStopped = true;
 
     void OnApplicationPause(bool pauseStatus)
     {
-        paused = pauseStatus;
+        paused = pauseStatus || songStopped;
     }
 
     void OnAudioFilterRead(float[] samples, int channels)
@@ -493,6 +495,7 @@ public class Synthedestroyer : MonoBehaviour
         // Set first, so PlaySong's spin-wait sees the audio thread as busy before it reads paused.
         // It is cleared on both exit paths.
         audioThreadWorking = true;
+        System.Threading.Thread.MemoryBarrier();
         if (paused || !initialized) {
             audioThreadWorking = false;
             return;
@@ -793,6 +796,7 @@ public class Synthedestroyer : MonoBehaviour
     public void PlaySong(SongEnum song, GetSongUIVolume cb = null)
     {
         paused = true;
+        System.Threading.Thread.MemoryBarrier();
         // Busy-waits until the audio callback has left, so the sequencers and tempo below are not
         // changed while a buffer is rendering. Paused is set first so that no new callback gets
         // past the early return.
@@ -851,11 +855,13 @@ public class Synthedestroyer : MonoBehaviour
         // A countdown of zero makes the next audio callback step the sequence at once, so the song
         // starts at the first sample.
         samplesPerChannelUntilStep = 0;
+        songStopped = false;
         paused = false;
     }
 
     public void StopSong()
     {
+        songStopped = true;
         paused = true;
     }
 
