@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GameStates;
 using UnityEngine;
 using Xunit;
 
@@ -99,5 +100,61 @@ public class MusicTests : IDisposable
         float busy = Treble(Render(240));
 
         Assert.True(busy > calm * 2f);
+    }
+
+    [Fact]
+    public void PlayWhileTickingRestartsTheTicksAtOnePace()
+    {
+        Metronome metronome = synth.GetComponent<Metronome>();
+        metronome.pauseWhenOutOfGame = false;
+        metronome.Play();
+        Player.RunFor(1f);
+        metronome.Play();
+        Player.RunFor(2f);
+        Assert.InRange(metronome.Ticks, 7, 8);   // a tick each 0.25 s
+    }
+
+    [Fact]
+    public void MusicStaysSilentWhenTheAppResumesWithNoSongPlaying()
+    {
+        synth.gameObject.SendMessage("OnApplicationPause", false);
+        Assert.All(Render(10), s => Assert.Equal(0f, s));
+
+        synth.PlaySong(Synthedestroyer.SongEnum.gameplay_one);
+        Render(30);
+        synth.StopSong();
+        synth.gameObject.SendMessage("OnApplicationPause", true);
+        synth.gameObject.SendMessage("OnApplicationPause", false);
+        Assert.All(Render(10), s => Assert.Equal(0f, s));
+    }
+
+    [Fact]
+    public void ASpeedToggleEnabledBeforeItsStartMakesItsBeat()
+    {
+        int errors = Debug.ErrorCount;
+        GameObject go = new GameObject("Speed", typeof(UnityEngine.UI.Toggle));
+        SpeedToggle toggle = go.AddComponent<SpeedToggle>();   // enabled before its Start fetches the toggle
+        Player.Frame();
+        GameStateManager.UnregisterOnGameStateChangeCallback(toggle.OnGameStateChanged);
+        Assert.Equal(errors, Debug.ErrorCount);
+    }
+
+    // A beat made with a tempo of its own keeps it in a level that runs slower (SpeedLow: Minim).
+    [Fact]
+    public void ABeatOfItsOwnTempoKeepsItWhileTheLevelRunsSlower()
+    {
+        Player.Reset();
+        GameHost.Program.Start(System.IO.Directory.CreateTempSubdirectory("music-test").FullName);
+        foreach (string command in new[] { "wait 8", "press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1" })
+        {
+            GameHost.Commands.Run(command, System.IO.TextWriter.Null);
+        }
+        Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
+        int beats = 0;
+        Metronome.Beat beat = new Metronome.Beat("Semiquavers", Metronome.Rhythm.Semiquaver);
+        beat.OnBeat = m => beats++;
+        beat.RegisterWithMetronome();
+        Player.RunFor(2f);
+        Assert.InRange(beats, 7, 8);   // a beat each tick of 0.25 s
     }
 }
