@@ -219,29 +219,4 @@ public class FlowTests : IDisposable
         Assert.Equal("IGResults / (none)", State);
         Assert.InRange(gsm.TimeExhausted, ended - 0.5f, ended + 0.5f);
     }
-
-    // A side panel of four bands over 100 (Semiquaver, Quaver, Minim and Halt: the count its band
-    // maths is made for, beside three speed buttons): the speed choice flashes and ends, the keys
-    // set their rhythms, and a counter held up to its top runs at full speed.
-    [Fact]
-    public void FourSpeedBandsTakeTheKeysAndAFullPanelRunsAtFullSpeed()
-    {
-        Program.Start(Application.persistentDataPath);
-        Run("wait 8");
-        SidePanel panel = UnityEngine.Object.FindObjectOfType<SidePanel>();
-        panel.maxSidePanel = 100;
-        panel.buttonsForTinting = panel.buttonsForTinting.Append(new GameObject("Halt").AddComponent<UnityEngine.UI.Image>()).ToArray();
-        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
-        Assert.True(GameStateManager.IsInGameRunning());
-        Assert.Equal(0, Debug.ErrorCount);
-
-        Run("key SpeedLow", "wait 2");
-        Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
-        Run("key SpeedMed", "wait 2");
-        Assert.Equal(Metronome.Rhythm.Quaver, GameStateManager.GetTicker().GlobalRhythm);
-        Run("key SpeedHigh", "wait 2");
-        Assert.Equal(Metronome.Rhythm.Semiquaver, GameStateManager.GetTicker().GlobalRhythm);
-        Run("hold SpeedUp 4", "wait 1");
-        Assert.Equal(Metronome.Rhythm.Semiquaver, GameStateManager.GetTicker().GlobalRhythm);
-    }
 }

@@ -145,10 +145,7 @@ public class MusicTests : IDisposable
     {
         Player.Reset();
         GameHost.Program.Start(System.IO.Directory.CreateTempSubdirectory("music-test").FullName);
-        foreach (string command in new[] { "wait 8", "press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1" })
-        {
-            GameHost.Commands.Run(command, System.IO.TextWriter.Null);
-        }
+        Run("wait 8", "press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
         Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
         int beats = 0;
         Metronome.Beat beat = new Metronome.Beat("Semiquavers", Metronome.Rhythm.Semiquaver);
@@ -156,5 +153,40 @@ public class MusicTests : IDisposable
         beat.RegisterWithMetronome();
         Player.RunFor(2f);
         Assert.InRange(beats, 7, 8);   // a beat each tick of 0.25 s
+    }
+
+    // A side panel of four bands over 100 (Semiquaver, Quaver, Minim and Halt: the count its band
+    // maths is made for, beside three speed buttons): the speed choice flashes and ends, the keys
+    // set their rhythms, and a counter held up to its top runs at full speed.
+    [Fact]
+    public void FourSpeedBandsTakeTheKeysAndAFullPanelRunsAtFullSpeed()
+    {
+        Player.Reset();
+        GameHost.Program.Start(System.IO.Directory.CreateTempSubdirectory("music-test").FullName);
+        Run("wait 8");
+        SidePanel panel = UnityEngine.Object.FindObjectOfType<SidePanel>();
+        panel.maxSidePanel = 100;
+        panel.buttonsForTinting = new List<UnityEngine.UI.Image>(panel.buttonsForTinting) { new GameObject("Halt").AddComponent<UnityEngine.UI.Image>() }.ToArray();
+        int errors = Debug.ErrorCount;
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
+        Assert.True(GameStateManager.IsInGameRunning());
+        Assert.Equal(errors, Debug.ErrorCount);
+
+        Run("key SpeedLow", "wait 2");
+        Assert.Equal(Metronome.Rhythm.Minim, GameStateManager.GetTicker().GlobalRhythm);
+        Run("key SpeedMed", "wait 2");
+        Assert.Equal(Metronome.Rhythm.Quaver, GameStateManager.GetTicker().GlobalRhythm);
+        Run("key SpeedHigh", "wait 2");
+        Assert.Equal(Metronome.Rhythm.Semiquaver, GameStateManager.GetTicker().GlobalRhythm);
+        Run("hold SpeedUp 4", "wait 1");
+        Assert.Equal(Metronome.Rhythm.Semiquaver, GameStateManager.GetTicker().GlobalRhythm);
+    }
+
+    static void Run(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            GameHost.Commands.Run(command, System.IO.TextWriter.Null);
+        }
     }
 }
