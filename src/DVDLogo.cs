@@ -35,7 +35,10 @@ public class DVDLogo : MonoBehaviour {
     }
 
     private void OnEnable() {
-        insets.Set((parentRect.rect.width - dims.x) / 2.0f, (parentRect.rect.height - dims.y) / 2.0f);
+        // The first enable comes before Start, which sets a missing parentRect and the insets.
+        if (parentRect != null) {
+            insets.Set((parentRect.rect.width - dims.x) / 2.0f, (parentRect.rect.height - dims.y) / 2.0f);
+        }
         counter = 0;
     }
 

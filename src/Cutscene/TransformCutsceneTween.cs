@@ -131,6 +131,8 @@ namespace Cutscene {
 			float rotation = 0f;
 			Vector2 scaling = new Vector2(1, 1);
 			bool scaleChanged = false;
+			// Rotation and scale are posed on the first child when there is one (see below).
+			var posed = transform.childCount > 0 ? transform.GetChild(0) : transform;
 
 			float currentValue = 0f;
 			for (int i = 0; i < TransSteps.Length; i++) {
@@ -160,9 +162,10 @@ namespace Cutscene {
 							rotation += Mathf.LerpAngle(TransSteps[i].startRotation, TransSteps[i].endRotation, currentValue);
 						} else {
 							var startingPoint = UnityEngine.Random.Range(TransSteps[i].startRotation, TransSteps[i].endRotation);
-							// Steps from this transform's current z angle toward a random angle
-							// blended toward endRotation, by at most maxDelta degrees.
-							rotation += Mathf.MoveTowardsAngle(transform.localRotation.eulerAngles.z,
+							// Steps its part of the posed z angle (less the earlier steps' angle)
+							// toward a random angle blended toward endRotation, by at most maxDelta
+							// degrees.
+							rotation += Mathf.MoveTowardsAngle(posed.localRotation.eulerAngles.z - rotation,
 															   Mathf.LerpAngle(startingPoint, TransSteps[i].endRotation, currentValue),
 															   TransSteps[i].maxDelta);
 						}
@@ -180,14 +183,14 @@ namespace Cutscene {
 						} else {
 							// Draws one random value for both axes, and a separate y only when the
 							// y bounds differ. It blends toward a scale of 1 as progress reaches
-							// 1, moving from the current localScale by at most maxDelta.
+							// 1, moving from the posed localScale by at most maxDelta.
 							var starting1D = UnityEngine.Random.Range(TransSteps[i].startScale.x, TransSteps[i].endScale.x);
 							var startingPoint = new Vector2(starting1D, starting1D);
 							if (Mathf.Approximately(TransSteps[i].startScale.y, TransSteps[i].endScale.y) == false) {
 								startingPoint.y = UnityEngine.Random.Range(TransSteps[i].startScale.y, TransSteps[i].endScale.y);
 							}
 
-							scaling = Vector2.MoveTowards(transform.localScale,
+							scaling = Vector2.MoveTowards(posed.localScale,
 														  Vector2.LerpUnclamped(startingPoint, Vector2.one, currentValue),
 														  TransSteps[i].maxDelta);
 						}

@@ -165,4 +165,35 @@ public class HostTests : System.IDisposable
         Run("key Back", "wait 1", "press Quit", "wait 4");
         Assert.Equal("FEHub / (none)", State);
     }
+
+    // A page's item poses its sprite, its child: a rotation step turns it 30 degrees and a shake
+    // step holds it 90 degrees further at three times its size (the shake moves from the sprite's
+    // own pose, on top of the steps before it).
+    [Fact]
+    public void ACutscenesShakeStepHoldsItsSpritesAngleAndScale()
+    {
+        GameStateManager.Get().saveData.UnlockCutscene(GameStateManager.UnlockedCutscenesEnum.Intro);
+        Transform item = Resources.Load<GameObject>("cutscene/intro/page0").transform.Find("Item");
+        item.GetComponent<Cutscene.TransformCutsceneTween>().TransSteps = new[] {
+            new Cutscene.TransformCutsceneTween.TransformCutsceneTweenStep { startRotation = 30f, endRotation = 30f, timeline = { isOneShot = true, end = 10000 } },
+            new Cutscene.TransformCutsceneTween.TransformCutsceneTweenStep { startRotation = 90f, endRotation = 90f, startScale = new Vector2(3f, 3f), endScale = new Vector2(3f, 3f), isShake = true, timeline = { isOneShot = true, end = 10000 } } };
+        Run("press Cutscenes", "wait 2", "press Intro", "wait 5");
+        Transform sprite = Object.FindObjectOfType<Cutscene.CutsceneManager>().CurrentPage.transform.Find("Item/spriteRend");
+        Assert.True(sprite.parent.GetComponent<Cutscene.TransformCutsceneTween>().Initialized);
+        Assert.Equal(120f, sprite.localRotation.eulerAngles.z, 0.5f);
+        Assert.Equal(3f, sprite.localScale.x, 0.1f);
+    }
+
+    // The gallery's logo left without its parent's rect takes it in Start: opening the gallery logs
+    // no error, and the logo still bounces into a corner.
+    [Fact]
+    public void TheGalleryLogoWithoutItsParentRectSetOpensCleanlyAndHitsACorner()
+    {
+        GameStateManager.Get().GetComponentInChildren<DVDLogo>(true).parentRect = null;
+        int errors = Debug.ErrorCount;
+        Run("press Cutscenes");
+        for (int i = 0; i < 30 && !GameStateManager.Get().social.GetAchievement(SocialManager.AchievementEnum.DVDCorner).IsUnlocked(); i++) Run("wait 1");
+        Assert.Equal(errors, Debug.ErrorCount);
+        Assert.True(GameStateManager.Get().social.GetAchievement(SocialManager.AchievementEnum.DVDCorner).IsUnlocked());
+    }
 }
