@@ -71,6 +71,7 @@ namespace Cutscene
             float startTime = Time.realtimeSinceStartup;
 
             currentAsset = AssetBundleManager.LoadAssetAsync( assetBundleName, assetName, typeof( GameObject ) );
+            var operation = currentAsset;
 
             // A null operation leaves currentAsset null, which IsLoaded reads as finished loading,
             // so the page is silently skipped.
@@ -80,6 +81,9 @@ namespace Cutscene
             }
 
             yield return StartCoroutine( currentAsset );
+
+            // Skip dropped this load while it ran: its page is no longer wanted.
+            if( currentAsset != operation ) yield break;
 
             GameObject prefab = currentAsset.GetAsset<GameObject>();
 
@@ -104,6 +108,7 @@ namespace Cutscene
             float startTime = Time.realtimeSinceStartup;
 
             nextAsset = AssetBundleManager.LoadAssetAsync( assetBundleName, assetName, typeof( GameObject ) );
+            var operation = nextAsset;
 
             if( nextAsset == null )
             {
@@ -111,6 +116,8 @@ namespace Cutscene
             }
 
             yield return StartCoroutine( nextAsset );
+
+            if( nextAsset != operation ) yield break;
 
             GameObject prefab = nextAsset.GetAsset<GameObject>();
 
@@ -225,9 +232,10 @@ namespace Cutscene
                 {
                     if( nextPage != null )
                     {
-                        // Unlike AssignCurrentPage, this promotion skips Init and doesn't record
-                        // previousBackingVolume.
+                        // Initialised and shown as AssignCurrentPage does; Advance has recorded
+                        // previousBackingVolume already.
                         currentPage = nextPage;
+                        currentPage.Init();
                         currentPage.gameObject.SetActive( true );
                         nextPage = null;
                     }
@@ -350,6 +358,7 @@ namespace Cutscene
                 {
                     // The last panel is showing, so this click moves to the next page rather than
                     // the next panel.
+                    previousBackingVolume = currentPage.easeVolumeTo;
                     Destroy( currentPage.gameObject );
                     currentPage = null;
 
@@ -399,8 +408,7 @@ namespace Cutscene
         }
 
         /// <summary>
-        /// Clears everything so IsComplete turns true once any in-flight load finishes; a load
-        /// still running can still assign a page afterwards.
+        /// Clears everything, loads still running included, so IsComplete turns true at once.
         /// </summary>
         public void Skip()
         {
@@ -417,6 +425,8 @@ namespace Cutscene
             }
 
             PagesToLoad.Clear();
+            currentAsset = null;
+            nextAsset = null;
         }
 
         /// <summary>

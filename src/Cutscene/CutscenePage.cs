@@ -19,6 +19,7 @@ namespace Cutscene
         public void Init()
         {
             timer = 0;
+            panelCounter = 0;
 
             for( int i = 0; i < panels.Count; i++ )
             {
