@@ -19,8 +19,7 @@ public class CutsceneInputEater : MonoBehaviour,
 
     public void OnPointerDown( PointerEventData eventData )
     {
-        // Avoids duplicate ids since a click can re-enter OnPointerDown after the down already
-        // registered.
+        // Lists each pointer id once.
         if( !pointerList.Contains( eventData.pointerId ) )
         {
             pointerList.Add( eventData.pointerId );
@@ -37,7 +36,7 @@ public class CutsceneInputEater : MonoBehaviour,
 
     public void OnPointerClick( PointerEventData eventData )
     {
-        // Treats a click as a press too, so the id stays listed until an OnPointerUp removes it.
-        OnPointerDown( eventData );
+        // A click comes after its pointer-up has removed the id: it is only swallowed here.
+        eventData.Use();
     }
 }

@@ -218,6 +218,7 @@ namespace Cutscene {
             }
 
             Ticks.RegisterWithMetronome(Item.Ticker);
+            Ticks.OnRegister -= InitTimelines;   // one handler, however often the tween is enabled
             Ticks.OnRegister += InitTimelines;
         }
 

@@ -45,7 +45,9 @@ namespace Cutscene {
 
 		public override void InitTween() {
 			lastSpriteIdx = 0;
-			SpriteRend.sprite = spritesToFlip[lastSpriteIdx];
+			if (spritesToFlip.Length > 0) {
+				SpriteRend.sprite = spritesToFlip[lastSpriteIdx];
+			}
 		}
 
 		protected override bool UpdateTween() {
