@@ -38,6 +38,21 @@ public abstract class SaveData
 
 	protected bool isDirty;
 
+	// Only the save's own types may be read back: its Hashtable and the strings, numbers and
+	// arrays of them that it holds; anything else makes BindToType throw.
+	private sealed class SaveDataBinder : SerializationBinder
+	{
+		public override Type BindToType( string assemblyName, string typeName )
+		{
+			Type type = Type.GetType( typeName + ", " + assemblyName, false );
+			Type element = ( type != null && type.IsArray ) ? type.GetElementType() : type;
+			if( element != null && ( element == typeof(Hashtable) || element == typeof(string) || element.IsPrimitive ) ) {
+				return type;
+			}
+			throw new SerializationException( "Unexpected type in save: " + typeName );
+		}
+	}
+
 
 	public SaveData()
 	{
@@ -163,6 +178,7 @@ public abstract class SaveData
 						}
 					}
 					catch( Exception e ) {
+						success = false;
 						GameStateManager.LogError( "Error trying to write salt to FileStream for file \""+filepathTEMP+"\"; \nError: \n" + e.ToString() + "\n" + e.Message ); 
 					}
 					finally {
@@ -171,6 +187,7 @@ public abstract class SaveData
 				}
 			}
 			catch( Exception e ) {
+				success = false;
 				GameStateManager.LogError( "Error trying to Create FileStream for file \""+filepath+"\"; \nError: \n" + e.ToString() + "\n" + e.Message ); 
 			}
             
@@ -237,6 +254,7 @@ public abstract class SaveData
 		{
 			try {
 				BinaryFormatter bf = new BinaryFormatter();
+				bf.Binder = new SaveDataBinder();
 	            using (RijndaelManaged rm = new RijndaelManaged())
 	            {
 					using (FileStream fs = File.OpenRead(filepath))
