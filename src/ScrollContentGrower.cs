@@ -92,20 +92,21 @@ public class ScrollContentGrower : MonoBehaviour
             // Only half the buffer is used between items here, matching RefreshPositioning.
             offsetSize /= 2.0f;
             float extraOffsetSize = 0.0f;
-            // Sums a step for each child before idx (idx clamped to the last child); each step is
-            // the previous child's size plus half buffer, scaled by the current sibling index.
-            for (int i = 0; i < Mathf.Clamp(idx, 0, contentsRectXform.childCount - 1); ++i)
+            // Steps through the children up to idx (idx clamped to the last child) as
+            // RefreshPositioning does: each one's position is the previous child's size plus half
+            // buffer, scaled by its sibling index, plus half buffer.
+            for (int i = 0; i <= Mathf.Clamp(idx, 0, contentsRectXform.childCount - 1); ++i)
             {
                 RectTransform rectChild = contentsRectXform.GetChild(i) as RectTransform;
                 float siblingIndex = rectChild.GetSiblingIndex();
                 if (axisOfInterest == RectTransform.Axis.Horizontal)
                 {
-                    pos.x += siblingIndex * extraOffsetSize + offsetSize;
+                    pos.x = siblingIndex * extraOffsetSize + offsetSize;
                     extraOffsetSize = rectChild.rect.width + offsetSize;
                 }
                 else
                 {
-                    pos.y += siblingIndex * extraOffsetSize + offsetSize;
+                    pos.y = siblingIndex * extraOffsetSize + offsetSize;
                     extraOffsetSize = rectChild.rect.height + offsetSize;
                 }
             }

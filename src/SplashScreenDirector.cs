@@ -143,7 +143,7 @@ public class SplashScreenDirector : MonoBehaviour
             if (timer >= attackAtSecond)
             {
                 // Attack fade-out alpha.
-                textAlpha = 1.0f - ((attackAtSecond - timer) / 0.1f);
+                textAlpha = 1.0f - ((timer - attackAtSecond) / 0.1f);
             }
 
             textOverlap.color = Color.Lerp(Color.clear, Color.white, textAlpha);

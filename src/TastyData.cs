@@ -19,7 +19,7 @@ public class TastyData : MonoBehaviour
 
     public DataToShow data;
 
-    void Start()
+    void Awake()
     {
         if(text == null)
         {
@@ -45,8 +45,8 @@ public class TastyData : MonoBehaviour
             break;
         }
 
-        // Runs in OnEnable, which fires before Start, so text must already be assigned in the
-        // inspector on first enable.
+        // Runs in OnEnable, which fires after Awake, so text is assigned by then even when the
+        // inspector left it empty.
         text.text = output;
     }
 }

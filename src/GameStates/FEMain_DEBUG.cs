@@ -64,7 +64,7 @@ namespace GameStates {
 		public void OnStartGamePressed () {
 			if (!GameStateManager.Get (false).saveData.IsCutsceneUnlocked (GameStateManager.UnlockedCutscenesEnum.Intro)) {
 				GameStateManager.Get (false).GotoState ("FECutscene", new object[] {
-					GameStateManager.UnlockedCutscenesEnum.Intro, "IGBegin",
+					GameStateManager.UnlockedCutscenesEnum.Intro, "IGBegin", IGBegin.OnIntroAction.AssignPlaylist,
 					new string[] { "Levels/A0_Tomato", "Levels/A1_Cereal", "Levels/A2_YYYDrink", "Levels/A3_Doughnuts", "Levels/A4_Bread" },
 					GameStateManager.UnlockedCutscenesEnum.Week1
 				});

@@ -75,9 +75,9 @@ namespace GameStates
         /// <param name="param">Generic list of parameters specific to this GameState</param>
         public virtual void OnActivate(params object[] param)
         {
-            // Status is reset to INTRO before showing, so each activation replays the intro even
-            // if InitStatus says otherwise.
-            CurrentStatus = Status.INTRO;
+            // Status is reset to InitStatus before showing, so each activation starts at the
+            // configured stage.
+            CurrentStatus = InitStatus;
             this.gameObject.SetActive(true);
             // Notify Analytics that this GameState was activated.
             AnalyticEvents.GameStateActivated(this.ToString());

@@ -375,7 +375,7 @@ namespace GameStates {
 			// On a loss with no bad crates on either terminal, the flaps and boss are still forced
 			// into a failure look.
 			if(!DidIWin()) {
-				if(GetTerminalForWidgetIdx(0).BadCount + (GetTerminalForWidgetIdx(1)!=null ? GetTerminalForWidgetIdx(1).BadCount : 0) <= 0 ) {
+				if((GetTerminalForWidgetIdx(0)!=null ? GetTerminalForWidgetIdx(0).BadCount : 0) + (GetTerminalForWidgetIdx(1)!=null ? GetTerminalForWidgetIdx(1).BadCount : 0) <= 0 ) {
 					flaps.TouchShippable( 0 );
 					if(GetTerminalForWidgetIdx(1) != null) {
 						flaps.TouchShippable( 1 );
@@ -543,9 +543,9 @@ namespace GameStates {
 
 			if(restartButton!=null) {
 				restartButton.interactable = !( DidIWin() && HowWasMyPlaying()>=1 );
-				restartButton.colors = new ColorBlock {
-					colorMultiplier = restartButton.interactable ? 1 : 0.5f
-				};
+				ColorBlock colors = restartButton.colors;
+				colors.colorMultiplier = restartButton.interactable ? 1 : 0.5f;
+				restartButton.colors = colors;
 				Text text = restartButton.GetComponentInChildren<Text>();
 				text.text = DidIWin() ? "Play Again" : "Retry";
 			}
@@ -597,10 +597,9 @@ namespace GameStates {
 				if( inst.Record.From != null ) {
 					leftSide = inst.Record.From.idx == 0;
 				} else {
-					// Counting stops at the first crate without a terminal, so that crate and
-					// every later crate go uncounted.
+					// A crate without a terminal goes uncounted; counting goes on with the next.
 					UnityEngine.Debug.LogWarning( "OnCrateOpen - crate for " + inst.Record.WidgetName + " is missing a terminal; just assigning to random terminal." );
-					return;
+					continue;
 				}
 
 				//check to see if success - already hit?
@@ -709,9 +708,9 @@ namespace GameStates {
 			}
 			if(restartButton!=null) {
 				restartButton.interactable = !( DidIWin() && HowWasMyPlaying()>=1 );
-				restartButton.colors = new ColorBlock {
-					colorMultiplier = restartButton.interactable ? 1 : 0.5f
-				};
+				ColorBlock colors = restartButton.colors;
+				colors.colorMultiplier = restartButton.interactable ? 1 : 0.5f;
+				restartButton.colors = colors;
 				Text text = restartButton.GetComponentInChildren<Text>();
 				text.text = DidIWin() ? "Play\nAgain" : "Retry";
 			}

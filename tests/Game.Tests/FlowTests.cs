@@ -219,4 +219,42 @@ public class FlowTests : IDisposable
         Assert.Equal("IGResults / (none)", State);
         Assert.InRange(gsm.TimeExhausted, ended - 0.5f, ended + 0.5f);
     }
+
+    // A shipped crate with no terminal is left out of the count; the crates after it still count.
+    [Fact]
+    public void ACrateWithoutATerminalDoesNotStopTheCount()
+    {
+        GameStateManager gsm = PlayFirstDay();
+        IGResults.AddWidgetToEOGRecord(99, gsm.GetShippable(0).target, TerminalEntity.ActionEnum.Ship, null);
+        Ship(gsm, gsm.GetShippable(0).quota);
+        gsm.ForceGameEnd();
+        Run("wait 20");
+        Assert.True(IGResults.Get().DidIWin());
+        Assert.Equal(1, gsm.saveData.LevelProg);
+    }
+
+    // Results with no shipping terminal 0 in the scene: a loss, whose sequence still runs to its end.
+    [Fact]
+    public void ResultsWithoutTerminalZeroStillFinish()
+    {
+        Program.Start(Application.persistentDataPath);
+        Run("wait 8");
+        GameStateManager.Get().GotoState("IGResults");
+        Run("wait 20");
+        Assert.Equal("IGResults / (none)", State);
+        Assert.False(IGResults.Get().DidIWin());
+        Assert.True(IGResults.Get().IsDoneSequence());
+    }
+
+    // The splash's text is white up to the attack, then fades out within a tenth of a second.
+    [Fact]
+    public void TheSplashTextFadesOutAfterTheAttack()
+    {
+        Program.Start(Application.persistentDataPath);
+        SplashScreenDirector splash = UnityEngine.Object.FindObjectOfType<SplashScreenDirector>();
+        Run("wait 1.5");
+        Assert.Equal(1f, splash.textOverlap.color.a);
+        Run("wait 0.5");
+        Assert.Equal(0f, splash.textOverlap.color.a);
+    }
 }

@@ -76,4 +76,16 @@ public class UiTests : IDisposable
         Assert.Contains(results.crates, c => !c.Record.IsSuccess() && !c.gameObject.activeSelf);
         Assert.All(results.crates, c => Assert.Equal(c.Record.IsSuccess(), c.gameObject.activeSelf));
     }
+
+    // The restart button of a lost level's results keeps its own colours, only dimmed or not.
+    [Fact]
+    public void TheResultsRestartButtonStaysVisible()
+    {
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedLow", "wait 1");
+        GameStateManager.Get().ForceGameEnd();
+        Run("wait 20");
+        UnityEngine.UI.ColorBlock colors = IGResults.Get().restartButton.colors;
+        Assert.Equal(Color.white, colors.normalColor);
+        Assert.Equal(1f, colors.colorMultiplier);
+    }
 }
