@@ -294,7 +294,7 @@ public class FECalendar : GameStates.GameState, IBeginDragHandler, IDragHandler,
 
 		// Stepping continues through RUNNING and the outro.
 		if (CurrentStatus != Status.FINISHED) {
-			this.pid.Compute (Time.fixedDeltaTime);
+			this.pid.Compute (Time.deltaTime);
 		}
 	}
 	#endregion

@@ -76,7 +76,7 @@ public class LevelSelectEntry : MonoBehaviour
 			{
 				this.isSelected = false;
 			}
-			this.myText.CrossFadeColor( value ? baseColor : disabledColor, timeToCrossfade, true, true );
+			this.myText.CrossFadeColor( value ? ( this.isSelected ? selectedColor : baseColor ) : disabledColor, timeToCrossfade, true, true );
 			this.interactable = value;
 		}
 		get{ return this.interactable; }
@@ -129,8 +129,8 @@ public class LevelSelectEntry : MonoBehaviour
 		this.myText.text = this.ToString();
 		this.IsSelected = false;
 
-		// A zero-duration fade snaps straight to the base colour on enable.
-		this.myText.CrossFadeColor( baseColor, 0.0f, true, true );
+		// A zero-duration fade snaps straight to the base colour on enable, or the disabled one.
+		this.myText.CrossFadeColor( this.Interactable ? baseColor : disabledColor, 0.0f, true, true );
 	}
 
 	void Update()

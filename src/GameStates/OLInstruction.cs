@@ -184,7 +184,6 @@ namespace GameStates
 			}
 			clipboard.Lock = true;
 			movementThread = StartCoroutine( MoveTowards( dest ) );
-			clipboard.Lock = false;
 		}
 		#endregion // My_Functions
 
@@ -263,6 +262,7 @@ namespace GameStates
 			// The loop stops short of t = 1, so the final position is set exactly here.
 			newPos.y = yDest;
 			clipboard.Rect.anchoredPosition = newPos;
+			clipboard.Lock = false;
 			movementThread = null;
 		}
 		#endregion // Coroutines
