@@ -137,7 +137,7 @@ public class SplashScreenDirector : MonoBehaviour
         timer += Time.deltaTime;
         if (timer < clearedAtSecond)
         {
-            // Keep in scale for Kick. Attack is allowed to go higher.
+            // Keep in scale for Kick. Attack then fades it back out.
             float textAlpha = Mathf.Clamp01(timer / kickAtSecond);
 
             if (timer >= attackAtSecond)
