@@ -137,13 +137,13 @@ public class SplashScreenDirector : MonoBehaviour
         timer += Time.deltaTime;
         if (timer < clearedAtSecond)
         {
-            // Keep in scale for Kick. Attack is allowed to go higher.
+            // Keep in scale for Kick. Attack then fades it back out.
             float textAlpha = Mathf.Clamp01(timer / kickAtSecond);
 
             if (timer >= attackAtSecond)
             {
                 // Attack fade-out alpha.
-                textAlpha = 1.0f - ((attackAtSecond - timer) / 0.1f);
+                textAlpha = 1.0f - ((timer - attackAtSecond) / 0.1f);
             }
 
             textOverlap.color = Color.Lerp(Color.clear, Color.white, textAlpha);
