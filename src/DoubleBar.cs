@@ -152,7 +152,7 @@ public class DoubleBar : MonoBehaviour
 		this.mistakes = mistakes;
 
 		// Calculations for new heights.
-		float surplusNorm = (float)(surplusProgress.maxCount - this.mistakes) / (float)surplusProgress.maxCount;
+		float surplusNorm = (float)(surplusProgress.maxCount - this.mistakes) / (float)Mathf.Max(1, surplusProgress.maxCount);
 		surplusFiller.fillAmount = Mathf.Clamp01(surplusNorm);
 		surplusBacking.fillAmount = Mathf.Clamp01(surplusNorm);
 		// We need to shrink the quota bar if we've eclipsed the surplus but we shipped more.

@@ -22,9 +22,8 @@ public class ImageHover : MonoBehaviour
 		while(timer >= duration * 2.0f)
 			timer -= duration * 2.0f;
 
-		// timer/duration runs 0..2 over one cycle, so with duration 1 this goes up then down;
-		// other durations change the peak.
-		float t = Mathf.PingPong(timer / duration, duration);
+		// timer/duration runs 0..2 over one cycle, so t goes up 0..1 then down again.
+		float t = Mathf.PingPong(timer / duration, 1.0f);
 		target.anchorMin = Vector2.Lerp(Vector2.zero, repivot, Ease.EnumToFunc(easeFunc)(t, 0.0f, 1.0f, 1.0f));
 		target.anchorMax = Vector2.Lerp(Vector2.one, Vector2.one + repivot, Ease.EnumToFunc(easeFunc)(t, 0.0f, 1.0f, 1.0f));
 	}

@@ -166,12 +166,12 @@ public class InputListener : ScriptableObject
 	{
 		Reset();
 		InputManager[] managers = FindObjectsOfType<InputManager>();
-		// With several managers, the listener is not unregistered from any of them.
+		// With several managers, the listener is unregistered from the first one, where OnEnable registered it.
 		if( managers.Length > 1 )
 		{
 			Debug.LogError( "There is an impolite number of managers on this project!  (That's " + managers.Length + ")" );
 		}
-		else if( managers.Length > 0  )
+		if( managers.Length > 0  )
 		{
 			managers[0].UnregisterListener( this );
 		}

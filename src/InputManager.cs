@@ -53,7 +53,7 @@ public class InputManager : MonoBehaviour
 
 		public void invalidate()
 		{
-			state				= isActive() ? eInputState.UP : eInputState.RELEASED;
+			state				= isActive() ? eInputState.RELEASED : eInputState.UP;
 			isStale				= false;
 			selectedObject		= null;
 		}
@@ -63,7 +63,7 @@ public class InputManager : MonoBehaviour
 		{
 			inputId				= 0;
 			screenPos			= ( Vector2 )( Camera.main.ScreenToWorldPoint( input ) );
-			state				= isDown ? ( isActive() ? eInputState.DOWN : eInputState.TRIGGERED ) : ( isActive() ? eInputState.UP : eInputState.RELEASED );
+			state				= isDown ? ( isActive() ? eInputState.DOWN : eInputState.TRIGGERED ) : ( isActive() ? eInputState.RELEASED : eInputState.UP );
 			isStale				= false;
 		}
 		/// <summary>

@@ -138,6 +138,7 @@ public class LEDDisplay : MonoBehaviour
 	{
 		messages.Clear();
 		timer = 0;
+		speedUpMessage = false;
 	}
 
 
@@ -259,7 +260,7 @@ public class LEDDisplay : MonoBehaviour
 					if( animIter % 2 == 1 ){ break; }
 					for( int y = 0; y < Mathf.Min(height,bitmapMessage.Length/bitmapStride); y++ )
 					{
-						for( int x = 0; x < Mathf.Min(width,bitmapStride); x++ )
+						for( int x = 0; x < Mathf.Min(width,bitmapStride - width); x++ )
 						{
 							if( bitmapMessage[y*bitmapStride + x + width] )
 							{

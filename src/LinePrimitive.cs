@@ -153,10 +153,10 @@ public class LinePrimitive : MonoBehaviour
         {
             // x is capped at the max so the search still tries to find a segment for values past
             // the end; this assumes x rises along the points.
-            if (points[i + 1].x > Mathf.Min(xValue, GetMaxXValue()))
+            if (points[i + 1].x >= Mathf.Min(xValue, GetMaxXValue()))
             {
                 // interpolate
-                Vector3 diff = (points[i + 1] - points[i]) * ((xValue - points[i].x) / (points[i + 1].x - points[i].x));
+                Vector3 diff = (points[i + 1] - points[i]) * ((Mathf.Min(xValue, GetMaxXValue()) - points[i].x) / (points[i + 1].x - points[i].x));
                 return (points[i] + diff);
             }
         }
@@ -313,8 +313,8 @@ public class LinePrimitive : MonoBehaviour
             
             if (assignMeshColors)
             {
-                meshColors[i * 4] = color0;
-                meshColors[i * 4 + 1] = color1;
+                meshColors[i * 4 - 2] = color0;
+                meshColors[i * 4 - 1] = color1;
             }
 
             meshVerts[i * 4] = newPoint;
@@ -477,8 +477,8 @@ public class LinePrimitive : MonoBehaviour
 
             if (assignMeshColors)
             {
-                meshColors[i * 4] = color0;
-                meshColors[i * 4 + 1] = color1;
+                meshColors[i * 4 - 2] = color0;
+                meshColors[i * 4 - 1] = color1;
             }
 
             meshVerts[i * 4] = newPoint;

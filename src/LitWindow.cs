@@ -340,7 +340,7 @@ public class LitWindow : MonoBehaviour
         {
             // Enabled flags are checked before writing so the renderers are toggled only when the
             // state changes.
-            if (lightRend.enabled)
+            if (lightRend && lightRend.enabled)
                 lightRend.enabled = false;
             if (windowSprite.enabled)
             {
@@ -350,7 +350,7 @@ public class LitWindow : MonoBehaviour
             }
             return;
         }
-        if (!lightRend.enabled)
+        if (lightRend && !lightRend.enabled)
             lightRend.enabled = true;
         if (!windowSprite.enabled)
         {

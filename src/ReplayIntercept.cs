@@ -32,9 +32,13 @@ public class ReplayIntercept : MonoBehaviour
 		{
 			// Set important render data.
 			target.rectTransform.localScale = scale;
-			ffwd.rectTransform.anchorMin = cachedFFWDPosTL;
-			ffwd.rectTransform.anchorMax = cachedFFWDPosBR;
-			ffwd.color = cachedFFWDColor;
+			target.color = cachedColor;
+			if (ffwd != null)
+			{
+				ffwd.rectTransform.anchorMin = cachedFFWDPosTL;
+				ffwd.rectTransform.anchorMax = cachedFFWDPosBR;
+				ffwd.color = cachedFFWDColor;
+			}
 		}
 	}
 

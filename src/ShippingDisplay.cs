@@ -184,7 +184,7 @@ public class ShippingDisplay : MonoBehaviour
         {
             return;
         }
-        if(splitDisplay.digitsScaler != null && splitDisplay.digitsXform != null)
+        if(splitDisplay && splitDisplay.digitsScaler != null && splitDisplay.digitsXform != null)
         {
             Vector3[] cornerPts = new Vector3[4];
             splitDisplay.digitsXform.GetWorldCorners(cornerPts);

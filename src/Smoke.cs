@@ -157,9 +157,9 @@ public class Smoke : MonoBehaviour {
         if (target == null) return;
 
         progress = Mathf.Clamp01(progress - smokeDecay * Time.deltaTime);
-        // Once progress reaches zero the rest of the frame is skipped, leaving position and alpha
-        // as they were.
-        if (progress <= 0) return;
+        // Once progress and the shown smoke both reach zero the rest of the frame is skipped,
+        // leaving position and alpha as they were.
+        if (progress <= 0 && Mathf.Approximately(GetVisibleProgress(), 0)) return;
 
         visibleProgressPID.Compute();
 

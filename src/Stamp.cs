@@ -47,6 +47,7 @@ public class Stamp : MonoBehaviour
         // A random tilt of 5 to 15 degrees in either direction.
         target.rectTransform.localRotation = Quaternion.Euler(0, 0, UnityEngine.Random.Range(5f, 15f) * (UnityEngine.Random.value > 0.5f ? 1 : -1));
         hiding = true;
+        timer = 0f;
     }
 
     public void GoodJob()

@@ -76,4 +76,17 @@ public class UiTests : IDisposable
         Assert.Contains(results.crates, c => !c.Record.IsSuccess() && !c.gameObject.activeSelf);
         Assert.All(results.crates, c => Assert.Equal(c.Record.IsSuccess(), c.gameObject.activeSelf));
     }
+
+    [Fact]
+    public void AClickIsReportedReleasedOnceAndThenTheInputRests()
+    {
+        InputListener listener = ScriptableObject.CreateInstance<InputListener>();
+        InputManager.GameInput input = Camera.main.GetComponent<InputManager>().inputPoints[0];
+        Run("click 0 0");
+        Assert.Equal("RELEASED", listener.secretMsg);
+        Assert.Equal(InputManager.GameInput.eInputState.UP, input.state);
+        Run("wait 0.1");
+        Assert.Equal("UP", listener.secretMsg);
+        Assert.Equal(InputManager.GameInput.eInputState.UP, input.state);
+    }
 }
