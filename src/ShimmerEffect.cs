@@ -86,6 +86,7 @@ public class ShimmerEffect : MonoBehaviour {
     }
 
     void Start() {
+        if (MaskRect == null) return;
         MaskRect.anchoredPosition = new Vector2(0, maxShimmerHeight);
         MaskRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, maxShimmerHeight);
     }

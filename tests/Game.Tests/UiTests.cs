@@ -89,4 +89,31 @@ public class UiTests : IDisposable
         Assert.Equal("UP", listener.secretMsg);
         Assert.Equal(InputManager.GameInput.eInputState.UP, input.state);
     }
+
+    [Fact]
+    public void TheClickMarkerFadesAndNeedsNoFastForwardImage()
+    {
+        ReplayIntercept.ClickPosition marker = GameStateManager.Get().replays.intercept.clickPositions[0];
+        Run("click 0 0");
+        float shown = marker.target.color.a;
+        Assert.InRange(shown, 0.3f, 0.4f);
+        Run("wait 1");
+        Assert.InRange(marker.target.color.a, 0.01f, shown - 0.05f);
+
+        int errors = Debug.ErrorCount;
+        marker.ffwd = null;
+        Run("click 0 0", "wait 0.5");
+        Assert.Equal(errors, Debug.ErrorCount);
+        Assert.InRange(marker.target.color.a, 0.2f, 0.4f);
+    }
+
+    [Fact]
+    public void AShippingDisplayWithoutACounterLetsTheStateChange()
+    {
+        int errors = Debug.ErrorCount;
+        GameStateManager.Get().shippingDisplays[0].splitDisplay = null;
+        Run("press Calendar", "wait 3");
+        Assert.Equal("FECalendar", Scenes.StateName());
+        Assert.Equal(errors, Debug.ErrorCount);
+    }
 }
