@@ -129,8 +129,8 @@ public class SplitFlapDisplay : MonoBehaviour
                 }
 
                 // Picks a random unrevealed digit so the message appears in scattered order. The
-                // post-decrement shrinks the range as digits are revealed.
-                rando = UnityEngine.Random.Range(0, msgLen--);
+                // pre-decrement shrinks the range as digits are revealed.
+                rando = UnityEngine.Random.Range(0, --msgLen);
 				int choice = -1;
 				do
 				{
@@ -141,7 +141,7 @@ public class SplitFlapDisplay : MonoBehaviour
 					} while (hitlist[choice] == true);
 					--rando;
 
-				} while (rando >= 0);
+				} while (rando > 0);
 
 				hitlist[choice] = true;
 				digits[choice].Character = msg[choice];

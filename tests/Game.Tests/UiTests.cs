@@ -3,6 +3,7 @@ using System.IO;
 using GameHost;
 using GameStates;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The screens' own rules: the calendar's locked days, the door over a paused
@@ -114,6 +115,53 @@ public class UiTests : IDisposable
         GameStateManager.Get().shippingDisplays[0].splitDisplay = null;
         Run("press Calendar", "wait 3");
         Assert.Equal("FECalendar", Scenes.StateName());
+        Assert.Equal(errors, Debug.ErrorCount);
+    }
+
+    // An LED ticker on the first shipping display (the host leaves it out: it only draws), 30 bulbs
+    // by 8: the red tomatoes dropped before the ship terminal meet the quota, which queues the flashes.
+    [Fact]
+    public void TheLedDisplayFlashesTheQuotaAndStartsAfreshOnARestart()
+    {
+        ShippingDisplay shipping = GameStateManager.Get().shippingDisplays[0];
+        shipping.display = new GameObject("LED").AddComponent<LEDDisplay>();
+        shipping.display.transform.SetParent(shipping.transform, false);
+        shipping.display.textBitmap = new Texture2D(26 * 6, 8);
+        for (int y = 0; y < 8; y++)
+        {
+            Transform row = new GameObject("Row" + y).transform;
+            row.SetParent(shipping.display.transform, false);
+            for (int x = 0; x < 30; x++)
+            {
+                GameObject bulb = new GameObject("Bulb" + x);
+                bulb.transform.SetParent(row, false);
+                bulb.AddComponent<Image>();
+                bulb.AddComponent<LEDBulb>();
+            }
+        }
+        void ShipTheQuota()
+        {
+            Terminal terminal = GameStateManager.Get().GetShippable(0);
+            for (int n = 1; n <= terminal.quota; n++)
+            {
+                ResourceManager.Get().Spawn(terminal.target, LevelBuilder.Get().GetCell(14, 4).ScreenPos);
+                for (int f = 0; f < 600 && terminal.GoodCount < n; f++) Player.Frame();
+            }
+            Assert.Equal(terminal.quota, terminal.GoodCount);
+        }
+        Run("press Calendar", "wait 3", "press Week1Day1", "wait 3", "press Continue", "wait 3", "key SpeedMed");
+
+        // Restarted just as the quota is met, the terminal's name scrolls in at once, not sped up.
+        ShipTheQuota();
+        Run("press Pause", "wait 1", "press Restart", "wait 3", "press Continue");
+        for (int f = 0; f < 600 && Scenes.StateName() != "IGRunning"; f++) Player.Frame();
+        Run("wait 0.3");
+        Assert.Equal(Color.red, shipping.display.transform.GetChild(0).GetChild(29).GetComponent<Image>().color);
+
+        int errors = Debug.ErrorCount;
+        Run("key SpeedMed");
+        ShipTheQuota();
+        Run("wait 6");
         Assert.Equal(errors, Debug.ErrorCount);
     }
 }
