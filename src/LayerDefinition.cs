@@ -88,6 +88,6 @@ public class EntityLayerDefinition : LayerDefinition
 {
 	public override string ToString()
 	{
-		return string.Format("[TileLayerDefinition {0}]", Name);
+		return string.Format("[EntityLayerDefinition {0}]", Name);
 	}
 }

@@ -199,7 +199,7 @@ public class LevelBuilder : MonoBehaviour
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( 0 != ( ++levelIdx % 5 ) );
+        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
@@ -225,10 +225,13 @@ public class LevelBuilder : MonoBehaviour
             levelIdx += 5;
             cutsceneAsInt >>= 1;
         }
+        if( levelIdx >= levelListing.Length ) {
+            return false;
+        }
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( 0 != ( ++levelIdx % 5 ) );
+        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
@@ -369,9 +372,6 @@ public class LevelBuilder : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// The shunter holder is not in this list, so its children are not recycled here.
-    /// </summary>
     public void RecycleAllLayers() {
         RecycleLayer( pipeRends );
         RecycleLayer( beltRends );
@@ -385,6 +385,7 @@ public class LevelBuilder : MonoBehaviour
         RecycleLayer( terminalEntities );
         RecycleLayer( actionEntities );
         RecycleLayer( junctionLogic );
+        RecycleLayer( shunterEntities );
 
         // Remove attachments to all belts
         for ( int yy = 0; yy < playfield.GetLength(1); ++yy ) {
@@ -989,9 +990,7 @@ public class LevelBuilder : MonoBehaviour
                     if ( null != priLayer ) {
                         if ( false == spawned ) {
                             Junction junc = null;
-                            // The first argument is the left layer even on the down-belt branch,
-                            // so the debug colour blends left and the priority layer.
-                            SpawnNewJunction( xx, yy, level.BeltsL_Logic, priLayer, junctionLogicPrefab, junctionLogic.transform, out junc );
+                            SpawnNewJunction( xx, yy, level.BeltsD_Logic, priLayer, junctionLogicPrefab, junctionLogic.transform, out junc );
                             spawned = true;
                         }
                     } else {

@@ -77,9 +77,8 @@ public class LogicLayer {
         }
         this.Name = name;
 
-        // Every piece produced by the split counts as a row, including an empty one after a
-        // trailing newline.
-        string[] lines = this.data.Split('\n');
+        // Every piece produced by the split counts as a row; a trailing newline adds none.
+        string[] lines = this.data.Trim().Split('\n');
         this.parsedData = new int[lines.Length];
         this.BitstringHeight = lines.Length;
         for (int i = 0; i < lines.Length; ++i) {
@@ -155,7 +154,7 @@ public class RenderLayer {
             return ;
         }
         this.Name = name;
-        string[] rows = this.data.Split('\n');
+        string[] rows = this.data.Trim().Split('\n');
         this.colLength = rows.Length;
         this.parsedData = new int[this.colLength][];
         for (int j = 0; j < rows.Length; ++j) {
@@ -687,14 +686,14 @@ public class ActionEntity : Entity {
                     string hexGreen = this._effectColorString.Substring(3, 2);
                     string hexBlue = this._effectColorString.Substring(5, 2);
 
-                    // Each channel is divided by 256. For example, "FF" gives 255/256, about
-                    // 0.996, and "80" gives 0.5.
+                    // Each channel is divided by 255. For example, "FF" gives 1, and "80"
+                    // gives about 0.5.
                     float red = (int.Parse(hexRed,
-                        System.Globalization.NumberStyles.HexNumber)) / 256f;
+                        System.Globalization.NumberStyles.HexNumber)) / 255f;
                     float green = (int.Parse(hexGreen,
-                        System.Globalization.NumberStyles.HexNumber)) / 256f;
+                        System.Globalization.NumberStyles.HexNumber)) / 255f;
                     float blue = (int.Parse(hexBlue,
-                        System.Globalization.NumberStyles.HexNumber)) / 256f;
+                        System.Globalization.NumberStyles.HexNumber)) / 255f;
                     this._effectColor = new Color(red, green, blue);
                 }
                 catch {
@@ -745,11 +744,11 @@ public class ShunterMeta : Entity {
                     string hexBlue = this._effectColorString.Substring(5, 2);
 
                     float red = (int.Parse(hexRed,
-                            System.Globalization.NumberStyles.HexNumber)) / 256f;
+                            System.Globalization.NumberStyles.HexNumber)) / 255f;
                     float green = (int.Parse(hexGreen,
-                            System.Globalization.NumberStyles.HexNumber)) / 256f;
+                            System.Globalization.NumberStyles.HexNumber)) / 255f;
                     float blue = (int.Parse(hexBlue,
-                            System.Globalization.NumberStyles.HexNumber)) / 256f;
+                            System.Globalization.NumberStyles.HexNumber)) / 255f;
                     this._effectColor = new Color(red, green, blue);
                 }
                 catch {

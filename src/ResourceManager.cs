@@ -392,7 +392,7 @@ public class ResourceManager
 			if( !entry.IsLoaded() ) {
 				Debug.LogWarning( "Calling spawn on "+ spawnable +", but it's not loaded yet!  Let me just do that for you...");
 
-				if( !Load( spawnable, "Spawnable" ) ) {
+				if( !entry.LoadAsset( spawnable, "Spawnable" ) ) {
 					Debug.LogError("Oh shit!  I couldn't load "+ spawnable +", THAT'S why it wasn't loaded yet!  Spawning JUNK!");
 					entry = loadedResources[	GameStateManager.Get(false).JunkWidget];
 				}
@@ -423,7 +423,7 @@ public class ResourceManager
 			if( !entry.IsLoaded() ) {
 				Debug.LogWarning( "Calling spawn on "+ spawnable +", but it's not loaded yet!  Let me just do that for you...");
 
-				if( !Load( spawnable, "Spawnable" ) ) {
+				if( !entry.LoadAsset( spawnable, "Spawnable" ) ) {
 					GameStateManager.LogError("Oh shit!  I couldn't load "+ spawnable +", THAT'S why it wasn't loaded yet!  Spawning JUNK!");
 					entry = loadedResources[	GameStateManager.Get(false).JunkWidget];
 				}

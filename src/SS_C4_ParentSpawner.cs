@@ -44,7 +44,7 @@ public class SS_C4_ParentSpawner : SpawnpointScript
 	
 	protected override IEnumerator Execute()
 	{
-		while (childSpawner == null) // Found on PostInit, which is unsafe for coroutines
+		if (childSpawner == null) // Found on PostInit, which is unsafe for coroutines
 			yield return 0;
 		
 		int corks = 0;
@@ -81,14 +81,15 @@ public class SS_C4_ParentSpawner : SpawnpointScript
 				// Attempt to remove an accurate amount of bottles from the spawn queue
 				if (string.IsNullOrEmpty(rando.Pick(itemToSpawn))) {
 					// If that bottle's not available, try the other bottle
-					if (string.IsNullOrEmpty(rando.Pick(tempOther))) {
-						// If no bottles are available, spawn the other bottle instead
+					if (!string.IsNullOrEmpty(rando.Pick(tempOther))) {
+						// If the other bottle is available, spawn it instead
 						itemToSpawn = tempOther;
+					} else {
+						// Refresh the randomized bag
+						rando.Replace();
+						// Redo our pick that was previously missed
+						rando.Pick(itemToSpawn);
 					}
-					// Refresh the randomized bag
-					rando.Replace();
-					// Redo our pick that was previously missed
-					rando.Pick(itemToSpawn);
 				}
 			} else {
 				// It's within normal bounds, continue normal operation

@@ -18,7 +18,7 @@ public class SS_D2_YYYKegs : SpawnpointScript
 	private ScrabbleBag hardTimes = new ScrabbleBag();
 	
 	private bool HasAnyKegs() {
-		return HasWidgetInSceneWithName("D2_Keg", "D2_CWater", "D2_CWaterHH", "D2_CBeerHH", "D2_CWaterH", "D2_CBeerH", "D2_Shippable", "D2_Water", "D2_WaterHH", "D2_BeerHH", "D2_WaterH", "D2_BeerH", "D2_Beer","D2_HWater", "D2_HBeerHH", "D2_HBeerH", "D2_HBeer");
+		return HasWidgetInSceneWithName("D2_Keg", "D2_HKeg", "D2_CKeg", "D2_CWater", "D2_CWaterHH", "D2_CBeerHH", "D2_CWaterH", "D2_CBeerH", "D2_Shippable", "D2_Water", "D2_WaterHH", "D2_BeerHH", "D2_WaterH", "D2_BeerH", "D2_Beer","D2_HWater", "D2_HBeerHH", "D2_HBeerH", "D2_HBeer");
 	}
 	
 	protected override bool InitImpl() {

@@ -187,7 +187,12 @@ public class WidgetBuilder : MonoBehaviour {
                     if (wData.WDOverrideSlot != -1)
                     {
                         // Override values other than 0 or 1 throw IndexOutOfRangeException here.
-                        AddShippableWidgetsLoaded(trueWidget.WidgetName, wData.WDOverrideSlot);
+                        // A widget without override that took this slot first moves to the other.
+                        if (!AddShippableWidgetsLoaded(trueWidget.WidgetName, wData.WDOverrideSlot))
+                        {
+                            AddShippableWidgetsLoaded(shippableWidgetsLoaded[wData.WDOverrideSlot], 1 - wData.WDOverrideSlot);
+                            shippableWidgetsLoaded[wData.WDOverrideSlot] = trueWidget.WidgetName;
+                        }
                         foundOneWithOverrideSlot = true;
                     }
                     else
@@ -272,9 +277,10 @@ public class WidgetBuilder : MonoBehaviour {
             Debug.LogWarning("Trying to build widget " + widgetData.Name + " with sprite \"" + widgetData.SpriteName + "\" but the widget doesn't have a SpriteRenderer!", newPrefab);
         }
         
-        // Sized by output connection count but filled by connection index within each socket, so
-        // skipped or trash connections leave null entries.
+        // Sized by merge connection count, filled in order across all sockets, and cut to the
+        // merges recorded, so skipped ones leave no null entries.
         widget.Mergables = new MergeStep[widgetData.GetOutputConnectionCount()];
+        int mergeIdx = 0;
 
         for (int i = 0; i < widgetData.OutputSockets.Count; ++i)
         {
@@ -303,7 +309,9 @@ public class WidgetBuilder : MonoBehaviour {
                     NodeData mergable = GetOtherWidget(mergeStep, currentSocket);
                     NodeData output = GetOutputWidget(mergeStep);
 
-                    widget.Mergables[j] = new MergeStep(mergable.Name, output.Name);
+                    if (output == null)
+                        continue;
+                    widget.Mergables[mergeIdx++] = new MergeStep(mergable.Name, output.Name);
                 } else if (currentConnection.Name[0] == 'W') {
 
                     // A widget-to-widget connection means this widget turns into that one when
@@ -319,6 +327,7 @@ public class WidgetBuilder : MonoBehaviour {
                 }
             }
         }
+        System.Array.Resize(ref widget.Mergables, mergeIdx);
 
         widget.IsShippable = widgetData.IsShippable;
 
@@ -392,8 +401,8 @@ public class WidgetBuilder : MonoBehaviour {
         if (data == null || data.OutputSockets.Count == 0 || data.OutputSockets[0].Connections.Count == 0)
         {
             Debug.LogError("is null!!!!");
+            return null;
         }
-        // Still dereferenced after the log above, so an empty or null merge throws here.
         ConnectionData outputConnection = data.OutputSockets[0].Connections[0]; //Only one.
         
         switch (outputConnection.Name[0])
