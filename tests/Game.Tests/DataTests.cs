@@ -102,4 +102,30 @@ public class DataTests : MainSceneTest
         Assert.True(box.ShouldMergeWith("A1_CerealBag"));
         Assert.True(box.ShouldMergeWith("A5_Layer"));
     }
+
+    [Fact]
+    public void AKegComesOnlyOnceTheKegsOnTheBoardAreGoneOrTheBatchDelayIsOver()
+    {
+        StartLevel("Levels/D2_YYYKegs", "SpeedMed");
+        GameHost.Commands.Run("click 13.5 6.5", TextWriter.Null);   // the last junction turned South: kegs go to the trash
+        string[] kegs = { "D2_Keg", "D2_HKeg", "D2_CKeg" };
+        var onBoard = new List<Widget>();
+        var spawned = new List<string>();
+        float t = 0f, last = 0f;
+        RunUntil(() =>
+        {
+            t += Player.FrameStep;
+            List<Widget> now = UnityEngine.Object.FindObjectsOfType<Widget>().Where(w => kegs.Contains(w.WidgetName)).ToList();
+            foreach (Widget keg in now.Where(w => !onBoard.Contains(w)))
+            {
+                // The batch delay (80 beats) is far longer than 20 s; the no-kegs check comes every 5 beats.
+                Assert.True(onBoard.Count == 0 || t - last > 20f, keg.WidgetName + " at " + t + " s beside " + string.Join(", ", onBoard.Select(w => w.WidgetName)));
+                spawned.Add(keg.WidgetName);
+                last = t;
+            }
+            onBoard = now;
+            return !GameStateManager.IsInGameRunning();
+        }, 200f);
+        Assert.Contains("D2_HKeg", spawned);
+    }
 }
