@@ -70,7 +70,7 @@ public class WidgetDisplaySprite : MonoBehaviour
 			int nextIdx = (SpriteRend.transform.GetSiblingIndex()+1);
 			// Copies the sorting layer from the next sibling, wrapping to the first child when
 			// this is last.
-			var nextTransform = ((Transform)SpriteRend.transform.parent.GetChild( nextIdx % SpriteRend.transform.parent.childCount ));
+			var nextTransform = SpriteRend.transform.parent.GetChild( nextIdx % SpriteRend.transform.parent.childCount );
 			SpriteRenderer nextSprite = nextTransform.GetComponent<SpriteRenderer>();
 			if(nextSprite)
 			{

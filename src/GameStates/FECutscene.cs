@@ -116,7 +116,7 @@ namespace GameStates {
 			if (this.CSM == null) {
 				GameObject cutsceneCanvas = GameObject.FindWithTag ("Cutscene");
 				if (cutsceneCanvas == null) {
-					cutsceneCanvas = (GameObject)Instantiate (this.managerPrefab);
+					cutsceneCanvas = Instantiate (this.managerPrefab);
 				}
 
 				// Set CSM
