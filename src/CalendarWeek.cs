@@ -15,7 +15,7 @@ public class CalendarWeek : MonoBehaviour {
 	public void InitDays(FECalendar calendar) {
 		int week = System.Array.IndexOf(calendar.weeks, this);
 		for (int i = 0; i < days.Length; i++) {
-			days[i].Init(calendar, this, week * 5 + i);
+			days[i].Init(calendar, this, week * SaveDataV00.LEVELS_PER_WEEK + i);
 		}
 	}
 

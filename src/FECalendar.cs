@@ -190,9 +190,9 @@ public class FECalendar : GameStates.GameState, IBeginDragHandler, IDragHandler,
 				levelProgress = GameStateManager.Get (false).saveData.LevelProg;
 			}
 
-			if (levelProgress >= 0 && levelProgress < 20) {
-				this.currentWeekIdx = levelProgress / 5;
-				CalendarDay day = weeks [this.currentWeekIdx].days [levelProgress % 5];
+			if (levelProgress >= 0 && levelProgress < SaveDataV00.NUM_LEVELS) {
+				this.currentWeekIdx = levelProgress / SaveDataV00.LEVELS_PER_WEEK;
+				CalendarDay day = weeks [this.currentWeekIdx].days [levelProgress % SaveDataV00.LEVELS_PER_WEEK];
 				day.OnClick (true);
 			}
 		}
