@@ -201,8 +201,8 @@ namespace GameStates
 			// throws.
 			if( param.Length > 0 )
 			{
-				string levelName = param[ 0 ] as string;
-				PopulatePages( levelName );
+				string levelPath = param[ 0 ] as string;
+				PopulatePages( levelPath );
 			}
 			Show();
 		}
