@@ -74,7 +74,7 @@ public class Replay
 		public int mistakeCount;
 
 		public int initRandomSeed = -1;
-		public SortedList<int, System.Collections.Generic.List<PlayfieldClick>> clicks = new SortedList<int, List<PlayfieldClick>>();
+		public SortedList<int, List<PlayfieldClick>> clicks = new SortedList<int, List<PlayfieldClick>>();
 		public SortedList<float, GameEvent> events = new SortedList<float, GameEvent>();
 		public List<InputEvent> inputs = new List<InputEvent>();
 
@@ -150,7 +150,7 @@ public class Replay
 	public void IncrementTrash() { data.trashCount = data.trashCount + 1; }
 	public void IncrementMistake() { data.mistakeCount = data.mistakeCount + 1; }
 	public int GetSeed() { return data.initRandomSeed; }
-	public IList<int> GetClickKeys() { IList<int> keys = new List<int>(data.clicks.Keys); return keys; }
+	public IList<int> GetClickKeys() { return new List<int>(data.clicks.Keys); }
 	/// <summary>
 	/// Returns null and leaves the data untouched when the step has no clicks; each step can be
 	/// popped only once.
@@ -160,7 +160,7 @@ public class Replay
 		if (data.clicks.TryGetValue(key, out ret)) { data.clicks.Remove(key); }
 		return ret;
 	}
-	public IList<float> GetEventKeys() { IList<float> keys = new List<float>(data.events.Keys); return keys; }
+	public IList<float> GetEventKeys() { return new List<float>(data.events.Keys); }
 	/// <summary>
 	/// An absent key yields the default enum value, ForceEOG, so callers should pass only keys from
 	/// GetEventKeys.
@@ -193,7 +193,7 @@ public class Replay
 	{
 		// Add a new click at that step.
 		PlayfieldClick newClick = new PlayfieldClick(x, y);
-		if (!data.clicks.ContainsKey(step)) { var clickList = new System.Collections.Generic.List<PlayfieldClick>(); data.clicks.Add(step, clickList); }
+		if (!data.clicks.ContainsKey(step)) { data.clicks.Add(step, new List<PlayfieldClick>()); }
 		data.clicks[step].Add(newClick);
 	}
 
