@@ -129,7 +129,7 @@ public class Terminal : BaseLogic, IWidgetWatcher
 
     public void OnWidgetEnter(Widget widget)
     {
-        var full = false;
+        var scorable = false;
         var passed = true;
         // In OOBE levels nothing is recorded or counted; only the sound, tween and kill below take
         // place.
@@ -179,13 +179,12 @@ public class Terminal : BaseLogic, IWidgetWatcher
                     valid = false;
                     break;
             }
-            // Despite the name, "full" is true when the widget may still be scored, that is, while
-            // the terminal is not yet full.
-            full = valid && !IsFull();
+            // The widget may still be scored while the terminal is not yet full.
+            scorable = valid && !IsFull();
             // The name is added after the fullness check, so the widget that reaches max is still
             // scored.
             consumedWidgets.Add(widget.WidgetName);
-            if (full)
+            if (scorable)
             {
                 var record = IGResults.AddWidgetToEOGRecord(widget.WidgetID, widget.WidgetName, action, this);
                 passed = record.IsSuccess();
@@ -206,7 +205,7 @@ public class Terminal : BaseLogic, IWidgetWatcher
         switch (action)
         {
             case TerminalEntity.ActionEnum.Ship:
-                if (full)
+                if (scorable)
                 {
                     GameStateManager.Get(false).UpdateShippable(this);
                 }
@@ -242,7 +241,7 @@ public class Terminal : BaseLogic, IWidgetWatcher
         cell.BroadcastRenderableEvent(TweenDefinition.OccasionEnum.EnterPositive);
         if (action == TerminalEntity.ActionEnum.Ship)
         {
-            if (full)
+            if (scorable)
             {
                 if (speechBubble)
                 {
