@@ -412,9 +412,9 @@ public class SpeechRenderable : MonoBehaviour
 		else if( displayTimer > 0.0f )
 		{
 			// Fires UpdateText once, on the frame displayTimer crosses half of displayMaxTime.
-			bool textUpdateDone = displayTimer > displayMaxTime / 2.0f;
+			bool textUpdatePending = displayTimer > displayMaxTime / 2.0f;
 			displayTimer -= Time.deltaTime;
-			if ( textUpdateDone && displayTimer <= displayMaxTime / 2.0f )
+			if ( textUpdatePending && displayTimer <= displayMaxTime / 2.0f )
 			{
 				StartCoroutine( UpdateText() );
 			}
