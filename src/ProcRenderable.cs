@@ -95,9 +95,9 @@ public class ProcRenderable : OgmoRenderable {
     protected override bool RefreshSprite() {
         if (base.RefreshSprite())
         {
-            SpriteRenderer tmp = GetOverlayLayer(GetGlimmerLayer());
-            if (tmp && LevelBuilder.IsLevelBuilt)
-                tmp.enabled = ShouldGlimmer();
+            SpriteRenderer glimmerLayer = GetOverlayLayer(GetGlimmerLayer());
+            if (glimmerLayer && LevelBuilder.IsLevelBuilt)
+                glimmerLayer.enabled = ShouldGlimmer();
 
             return true;
         }
@@ -106,8 +106,8 @@ public class ProcRenderable : OgmoRenderable {
     }
     int GetGlimmerLayer()
     {
-        int unDepth = GetOverlayDepth() - 1;
-        return Mathf.Min(OverlayFrameCount - 1, unDepth >= 0 ? unDepth : 0);
+        int ovDepth = GetOverlayDepth() - 1;
+        return Mathf.Min(OverlayFrameCount - 1, ovDepth >= 0 ? ovDepth : 0);
     }
     protected override void UpdateAnimOccasion() {
         base.UpdateAnimOccasion();
