@@ -104,7 +104,7 @@ public class BeltRenderable : OgmoRenderable
 
         // With 2.5 blended beats, 4 frames and a multiplier of 1, animTimer is 10, which gives
         // frame 10 % 4 = 2.
-        animTimer = (float)myBeat.GetTotalBlendedBeats() * NumFrames * animMultiplyer;
+        animTimer = myBeat.GetTotalBlendedBeats() * NumFrames * animMultiplyer;
 
         int onFrame = Mathf.FloorToInt( animTimer ) % NumFrames;
         bool playReverse = false;
@@ -191,7 +191,7 @@ public class BeltRenderable : OgmoRenderable
             {
                 // The phase adds the cell's row fraction to the remaining time, so cells in
                 // different rows swing out of step. The amplitude is up to 0.3.
-                yTrans = (float)Cell.Y / Cell.MyPlayfield.GetLength( 1 ) + (float)ticker.GetRemainingTime();
+                yTrans = (float)Cell.Y / Cell.MyPlayfield.GetLength( 1 ) + ticker.GetRemainingTime();
                 yTrans = Mathf.Lerp( 0f, Mathf.Cos( yTrans * Mathf.PI * 2f ) * 0.3f, magNorm );
             }
 
@@ -200,7 +200,7 @@ public class BeltRenderable : OgmoRenderable
             {
                 // Horizontal pieces use the column fraction, run at twice the time rate, and have
                 // an amplitude of up to 0.25.
-                xTrans = (float)Cell.X / Cell.MyPlayfield.GetLength( 0 ) + (float)ticker.GetRemainingTime() * 2;
+                xTrans = (float)Cell.X / Cell.MyPlayfield.GetLength( 0 ) + ticker.GetRemainingTime() * 2;
                 xTrans = Mathf.Lerp( 0f, Mathf.Cos( xTrans * Mathf.PI * 2f ) * 0.25f, magNorm );
             }
             // The vertical value goes into x and the horizontal value into y.
