@@ -578,8 +578,7 @@ public class OgmoRenderable : PooledMonoBehaviour // Meant to be rendered as par
       {
          return;
       }
-      var q = Quaternion.identity;
-      squishPivot.localRotation = q;
+      squishPivot.localRotation = Quaternion.identity;
    }
 
    AnimDefinition _cachedUnderlayDef;

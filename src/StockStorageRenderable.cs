@@ -33,8 +33,7 @@ public class StockStorageRenderable : MonoBehaviour
 			lightsRend.ActiveSprite = (int)BinMode.BIN;
 		}
 		
-		int Frame = Mathf.Clamp( newCount, 0, 5 );
-		lightsRend.Frame = Frame;
+		lightsRend.Frame = Mathf.Clamp( newCount, 0, 5 );
 
         OnToggled(true);
 	}
