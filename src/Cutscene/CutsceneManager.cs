@@ -167,7 +167,7 @@ namespace Cutscene
             }
         }
 
-        protected void OnBeat( Metronome rhs )
+        protected void OnBeat( Metronome ticker )
         {
             // Advancing happens on the beat rather than on the click, so page turns land in time
             // with the music.
