@@ -463,9 +463,7 @@ namespace Cutscene
 
         public bool DEBUG_ValidatePages()
         {
-            bool foo = true;
-
-            return foo;
+            return true;
         }
     }
 }
