@@ -1201,7 +1201,7 @@ public class LevelBuilder : MonoBehaviour
 
     public LogicCell GetNavWithStateBelow(LogicCell src, LogicCell.NavTileEnum nav) {
         // Skips the last row. The first match in a row is the leftmost cell.
-        for(int yy = src.Y + 1, years = playfield.GetLength(1); yy < ( years - 1 ); ++yy ) {
+        for(int yy = src.Y + 1, rows = playfield.GetLength(1); yy < ( rows - 1 ); ++yy ) {
             for(int xx = 0; xx < playfield.GetLength(0); ++xx ) {
                 if( playfield[ xx, yy ].NavState == nav ) {
                     return playfield[ xx, yy ];

@@ -88,11 +88,11 @@ public class SS_D4_FinalCake : SpawnpointScript
 				// and 'B' for D4_Box.
 				if(counter-- <= 0 && newWidget[3] == 'P' && GameStateManager.Cointoss(0.666f)) {
 					// select the specific cake for this order, favouring the terminal that still needs more.
-					float pcttv = Mathf.Clamp01( (float)(terminals[0].quota - terminals[0].GetNumConsumed()) / terminals[0].quota );
-					float pctbs = Mathf.Clamp01( (float)(terminals[1].quota - terminals[1].GetNumConsumed()) / terminals[1].quota );
+					float chocoLeft = Mathf.Clamp01( (float)(terminals[0].quota - terminals[0].GetNumConsumed()) / terminals[0].quota );
+					float vanillaLeft = Mathf.Clamp01( (float)(terminals[1].quota - terminals[1].GetNumConsumed()) / terminals[1].quota );
 					// For example, chocolate fully served (0 left) and vanilla untouched (1 left)
 					// gives 1.0, always vanilla; equal remainders give 0.5.
-					float needed = 0.5f - (pcttv * 0.5f) + (pctbs * 0.5f);
+					float needed = 0.5f - (chocoLeft * 0.5f) + (vanillaLeft * 0.5f);
 					
 					if (GameStateManager.Cointoss(needed)) {
 						newWidget = "D4_PPV";
