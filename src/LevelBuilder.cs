@@ -1180,7 +1180,7 @@ public class LevelBuilder : MonoBehaviour
         // used for the level above.
         float size = ( canvasRectSize.x * 0.2f );
 
-        Camera.main.transform.position = new Vector3((float)levelModWidthMinusSide, CurrentLevelCenter.y, Camera.main.transform.position.z);
+        Camera.main.transform.position = new Vector3(levelModWidthMinusSide, CurrentLevelCenter.y, Camera.main.transform.position.z);
         Camera.main.BroadcastMessage( "InitScreenshake" );
         Camera.main.BroadcastMessage( "RepositionMessage", SendMessageOptions.DontRequireReceiver );
         Camera.main.BroadcastMessage( "ResizeSidePanel", size );

@@ -43,7 +43,7 @@ public class ResourceEntry
 		assetName = spawnable;
 		assetPath = dir + "/" + assetName;
 
-		prefab = Resources.Load<T>( assetPath ) as UnityEngine.Object;
+		prefab = Resources.Load<T>( assetPath );
 		return IsLoaded();
 	}
 
