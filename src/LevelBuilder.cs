@@ -194,12 +194,12 @@ public class LevelBuilder : MonoBehaviour
         }
 
         // We'll pick this up after trying this...
-        cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(1 << ((levelIdx / 5) + 1));
+        cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(1 << ((levelIdx / SaveDataV00.LEVELS_PER_WEEK) + 1));
 
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
+        } while( ( 0 != ( ++levelIdx % SaveDataV00.LEVELS_PER_WEEK ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
@@ -222,7 +222,7 @@ public class LevelBuilder : MonoBehaviour
         cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(cutsceneAsInt << 1);
         // Look to see if any of the *lower* bits (Levels/Cutscenes) are set
         while( 0 == ( cutsceneAsInt & 1 ) ) {
-            levelIdx += 5;
+            levelIdx += SaveDataV00.LEVELS_PER_WEEK;
             cutsceneAsInt >>= 1;
         }
         if( levelIdx >= levelListing.Length ) {
@@ -231,7 +231,7 @@ public class LevelBuilder : MonoBehaviour
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
+        } while( ( 0 != ( ++levelIdx % SaveDataV00.LEVELS_PER_WEEK ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
