@@ -36,7 +36,8 @@ public class SS_A1_Cereal : SpawnpointScript
 	protected override bool InitImpl()
 	{
 		rando = new SpawnpointScript.RiggedBag(this);
-		// Weights and dependencies are read by RiggedBag, whose meaning is not shown here.
+		// A box is wanted while boxes trail the cereal bags out, a bag while fewer than two are out;
+		// bags are allowed up to five.
 		rando.Add("A1_Box", 0, "A1_CerealBag");
 		rando.Add("A1_CerealBag", 2, 5);
 		return true;

@@ -70,7 +70,7 @@ public class SS_A3_Doughnuts : SpawnpointScript
 					if( doughnutCount > 0 ) 
                     {
 						// The extra delay grows with the doughnut count; for example 3 doughnuts
-						// gives RandRange(2, 5). The exact inclusivity depends on RandRange.
+						// gives RandRange(2, 5), a pause of 2 to 4.
 						yield return Pause(GameStateManager.RandRange(Mathf.Max(doughnutCount - 1, 0), Mathf.Min(doughnutCount + 3, 5)));
                     }
                     
