@@ -194,12 +194,12 @@ public class LevelBuilder : MonoBehaviour
         }
 
         // We'll pick this up after trying this...
-        cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(1 << ((levelIdx / 5) + 1));
+        cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(1 << ((levelIdx / SaveDataV00.LEVELS_PER_WEEK) + 1));
 
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
+        } while( ( 0 != ( ++levelIdx % SaveDataV00.LEVELS_PER_WEEK ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
@@ -222,7 +222,7 @@ public class LevelBuilder : MonoBehaviour
         cutsceneToUnlock = (GameStateManager.UnlockedCutscenesEnum)(cutsceneAsInt << 1);
         // Look to see if any of the *lower* bits (Levels/Cutscenes) are set
         while( 0 == ( cutsceneAsInt & 1 ) ) {
-            levelIdx += 5;
+            levelIdx += SaveDataV00.LEVELS_PER_WEEK;
             cutsceneAsInt >>= 1;
         }
         if( levelIdx >= levelListing.Length ) {
@@ -231,7 +231,7 @@ public class LevelBuilder : MonoBehaviour
         // Otherwise we're good to go!
         do {
             retVals.Add(levelListing[ levelIdx ]);
-        } while( ( 0 != ( ++levelIdx % 5 ) ) && ( levelIdx < levelListing.Length ) );
+        } while( ( 0 != ( ++levelIdx % SaveDataV00.LEVELS_PER_WEEK ) ) && ( levelIdx < levelListing.Length ) );
 
         // Otherwise, always succeed!
         return true;
@@ -1180,7 +1180,7 @@ public class LevelBuilder : MonoBehaviour
         // used for the level above.
         float size = ( canvasRectSize.x * 0.2f );
 
-        Camera.main.transform.position = new Vector3((float)levelModWidthMinusSide, CurrentLevelCenter.y, Camera.main.transform.position.z);
+        Camera.main.transform.position = new Vector3(levelModWidthMinusSide, CurrentLevelCenter.y, Camera.main.transform.position.z);
         Camera.main.BroadcastMessage( "InitScreenshake" );
         Camera.main.BroadcastMessage( "RepositionMessage", SendMessageOptions.DontRequireReceiver );
         Camera.main.BroadcastMessage( "ResizeSidePanel", size );
@@ -1201,7 +1201,7 @@ public class LevelBuilder : MonoBehaviour
 
     public LogicCell GetNavWithStateBelow(LogicCell src, LogicCell.NavTileEnum nav) {
         // Skips the last row. The first match in a row is the leftmost cell.
-        for(int yy = src.Y + 1, years = playfield.GetLength(1); yy < ( years - 1 ); ++yy ) {
+        for(int yy = src.Y + 1, rows = playfield.GetLength(1); yy < ( rows - 1 ); ++yy ) {
             for(int xx = 0; xx < playfield.GetLength(0); ++xx ) {
                 if( playfield[ xx, yy ].NavState == nav ) {
                     return playfield[ xx, yy ];
