@@ -156,10 +156,10 @@ public class SidePanel : MonoBehaviour
         }
         // Step size of one band, e.g. 100 / 4 buttons = 25. Junk drops the speed one band but
         // never below the first band's base: band 3 becomes 50, band 1 stays at 25.
-        int idiomaticStep = buttonsForTinting.Length > 0 ? Mathf.RoundToInt(maxSidePanel / buttonsForTinting.Length) : 0;
+        int bandStep = buttonsForTinting.Length > 0 ? Mathf.RoundToInt(maxSidePanel / buttonsForTinting.Length) : 0;
         // force makes the slowdown take effect through SetGlobalRhythm instead of plain
         // assignment.
-        OnCounterChanged(Mathf.Clamp(idiomaticStep * Mathf.Max(GetQuantValue(sidePanelCounter) - 1, 1), 0, maxSidePanel),true);
+        OnCounterChanged(Mathf.Clamp(bandStep * Mathf.Max(GetQuantValue(sidePanelCounter) - 1, 1), 0, maxSidePanel),true);
     }
 
     public void OnSuccess()
@@ -211,25 +211,25 @@ public class SidePanel : MonoBehaviour
     {
         // Integer division happens before rounding, so for 100 / 3 the step is 33 and the value 99
         // falls into band 3.
-        float idiomaticStep = buttonsForTinting.Length > 0 ? Mathf.Round(maxSidePanel / buttonsForTinting.Length) : 0f;
+        float bandStep = buttonsForTinting.Length > 0 ? Mathf.Round(maxSidePanel / buttonsForTinting.Length) : 0f;
         if (value == maxSidePanel)
         {            
             return (int)buttonsForTinting.Length;
         }
-        else if(idiomaticStep > 0)
+        else if(bandStep > 0)
         {            
-            return Mathf.FloorToInt((float)value / idiomaticStep);
+            return Mathf.FloorToInt((float)value / bandStep);
         }
         return 0;
     }
 
     private void OnCounterChanged(int input, bool force=false)
     {
-        int alt = GetQuantValue(input);
+        int band = GetQuantValue(input);
         Metronome.Rhythm targetRhythm = Metronome.Rhythm.Halt;
         // Band 4, reached only at exactly max, is full speed like band 3; bands above it fall
         // through to Halt.
-        switch (alt)
+        switch (band)
         {
             case 4:
             case 3:
@@ -348,20 +348,20 @@ public class SidePanel : MonoBehaviour
             {
                 // The three keys set the counter to the start of bands 1, 2 and 3 (Minim, Quaver
                 // and Semiquaver), one band step apart as OnJunk counts them.
-                int idiomaticStep = buttonsForTinting.Length > 0 ? Mathf.RoundToInt(maxSidePanel / buttonsForTinting.Length) : 0;
+                int bandStep = buttonsForTinting.Length > 0 ? Mathf.RoundToInt(maxSidePanel / buttonsForTinting.Length) : 0;
                 if (Input.GetButtonDown("SpeedLow"))
                 {
-                    AssignSpeed(idiomaticStep);
+                    AssignSpeed(bandStep);
                     GameStateManager.Get().SignalPregameOver(0.5f);
                 }
                 else if (Input.GetButtonDown("SpeedMed"))
                 {
-                    AssignSpeed(idiomaticStep * 2);
+                    AssignSpeed(bandStep * 2);
                     GameStateManager.Get().SignalPregameOver(0.75f);
                 }
                 else if (Input.GetButtonDown("SpeedHigh"))
                 {
-                    AssignSpeed(idiomaticStep * 3);
+                    AssignSpeed(bandStep * 3);
                     GameStateManager.Get().SignalPregameOver(1f);
                 }
             }
