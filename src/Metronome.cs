@@ -859,7 +859,7 @@ public class Metronome : MonoBehaviour, IEventSystemHandler
         if (_base > 0)
         {
             float noteValue = 4.0f / (float)_base;//4 is a crotchet which is one beat normally, 2 is a minim, 8 is a quaver etc.
-            float secondsPerBeat = 60.0f / (float)BPM;
+            float secondsPerBeat = 60.0f / BPM;
             interval = secondsPerBeat * noteValue;
         }
         else

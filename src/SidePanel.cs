@@ -214,7 +214,7 @@ public class SidePanel : MonoBehaviour
         float bandStep = buttonsForTinting.Length > 0 ? Mathf.Round(maxSidePanel / buttonsForTinting.Length) : 0f;
         if (value == maxSidePanel)
         {            
-            return (int)buttonsForTinting.Length;
+            return buttonsForTinting.Length;
         }
         else if(bandStep > 0)
         {            
