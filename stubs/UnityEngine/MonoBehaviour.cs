@@ -31,7 +31,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (go == null || !go.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be lifeStarted because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
             var c = new Coroutine(this, routine);
