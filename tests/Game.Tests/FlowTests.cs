@@ -66,8 +66,8 @@ public class FlowTests : IDisposable
             base.Construct();
             variables.Add("LevelProg", 12);
             variables.Add("Cutscenes", 7);
-            variables.Add("Scores", new float[20]);
-            variables.Add("Attempts", new int[20]);
+            variables.Add("Scores", new float[SaveDataV00.NUM_LEVELS]);
+            variables.Add("Attempts", new int[SaveDataV00.NUM_LEVELS]);
         }
     }
 
