@@ -105,8 +105,7 @@ public class InputListener : ScriptableObject
 		{
 			// The reported position is clamped into the area, so following an input that leaves
 			// the area stops at the border.
-			Vector2 v2 = new Vector2( Mathf.Clamp( prevScreenPos.x, aoi.TopLeft.x, aoi.BottomRight.x ), Mathf.Clamp( prevScreenPos.y, aoi.BottomRight.y, aoi.TopLeft.y ) );
-			return v2;
+			return new Vector2( Mathf.Clamp( prevScreenPos.x, aoi.TopLeft.x, aoi.BottomRight.x ), Mathf.Clamp( prevScreenPos.y, aoi.BottomRight.y, aoi.TopLeft.y ) );
 		}
 	}
 	public string secretMsg = string.Empty;

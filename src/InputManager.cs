@@ -250,8 +250,7 @@ public class InputManager : MonoBehaviour
 			// ============
 			if( Debug.isDebugBuild && ( trailPrefab != null ) )
 			{
-				Vector3 screenPos2 = new Vector3( input.screenPos.x, input.screenPos.y, cDebugTrailDistanceFromCamera );
-				Vector3 world =  screenPos2;// world pt;
+				Vector3 world = new Vector3( input.screenPos.x, input.screenPos.y, cDebugTrailDistanceFromCamera );
 				if( input.isActive() )
 				{
 					trails[ i ].gameObject.transform.position = world;
